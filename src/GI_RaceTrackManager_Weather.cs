@@ -1,0 +1,5 @@
+//the state of the track surface.
+public enum GI_RaceTrackManager_Weather {
+	Dry,
+	Wet
+}
