@@ -89,6 +89,7 @@ public class GI_RaceCamera_Base : MonoBehaviour {
 			OffsetVector = MyTransform.position - PrevPos;
 			LookaheadLength = OffsetVector.magnitude * (1.0f / SpeedSampleFrequency) * ProjectionScale;
 			PrevPos = MyTransform.position;
+			SpeedTimer = 0.0f;
 			OffsetVector = (OffsetVector.normalized * LookaheadLength);
 		}
 		

@@ -196,7 +196,8 @@ public class CameraTests
         for (int i = 0; i < 20; i++) { car.position += new Vector3(0, 0, 0.1f); Host.RunFrames(1); }
         Near(cam.position.x, w.position.x);
         Near(cam.position.y + 17, w.position.y);
-        Assert.True(w.position.z > cam.position.z + 1);
+        // sampled over a quarter second: about 0.25 s of travel × 48 ahead.
+        Assert.InRange(w.position.z - cam.position.z, 50, 70);
         Trigger(0, "OnTriggerEnter", Game.Player);
         Host.RunFrames(1);
         Assert.Equal(new Vector3(-8, 23, 290), w.position);
