@@ -113,7 +113,9 @@ namespace UnityEngine
 
         internal static string NewTempFolder()
         {
-            string path = Path.Combine(Path.GetTempPath(), "unity-stand-in-" + Guid.NewGuid().ToString("N"));
+            // One folder per process, emptied on each reset.
+            string path = Path.Combine(Path.GetTempPath(), "unity-stand-in-" + Environment.ProcessId);
+            if (Directory.Exists(path)) Directory.Delete(path, true);
             Directory.CreateDirectory(path);
             return path;
         }
