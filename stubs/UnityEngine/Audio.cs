@@ -15,7 +15,7 @@ namespace UnityEngine
         public AudioClip clip;
         public float volume = 1, pitch = 1;
         public bool loop, playOnAwake = true;
-        double startedAt, oneShotUntil;
+        double startedAt;
         bool playing;
 
         public void Play()
@@ -24,15 +24,10 @@ namespace UnityEngine
             playing = true;
             startedAt = Scene.time;
         }
-        public void Stop() { playing = false; oneShotUntil = 0; }
-        public void PlayOneShot(AudioClip clip) => PlayOneShot(clip, 1);
-        public void PlayOneShot(AudioClip clip, float volumeScale)
-        {
-            if (clip != null) oneShotUntil = System.Math.Max(oneShotUntil, Scene.time + clip.length);
-        }
+        public void Stop() { playing = false; }
 
         public bool isPlaying =>
-            (playing && clip != null && (loop || Scene.time < startedAt + clip.length - 1e-5)) || Scene.time < oneShotUntil - 1e-5;
+            playing && clip != null && (loop || Scene.time < startedAt + clip.length - 1e-5);
 
         // Seconds into the clip.
         public float time

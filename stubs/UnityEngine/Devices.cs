@@ -60,11 +60,9 @@ namespace UnityEngine
 
         public static float GetAxis(string name) => axes.TryGetValue(name, out float v) ? v : 0;
         public static bool GetButton(string name) => held.Contains("button " + name);
-        public static bool GetButtonDown(string name) => down.Contains("button " + name);
         public static bool GetKey(KeyCode key) => held.Contains("key " + key);
         public static bool GetKeyDown(KeyCode key) => down.Contains("key " + key);
         public static bool GetMouseButton(int button) => held.Contains("mouse " + button);
-        public static bool anyKey => held.Count > 0;
         public static bool anyKeyDown => down.Count > 0;
         public static string[] GetJoystickNames() => joysticks;
         // Pixels from the bottom left; Host.Click moves it to the clicked point.
@@ -85,11 +83,8 @@ namespace UnityEngine
         internal static readonly Dictionary<string, object> values = new Dictionary<string, object>();
         public static int GetInt(string key, int defaultValue = 0) => values.TryGetValue(key, out object v) && v is int i ? i : defaultValue;
         public static float GetFloat(string key, float defaultValue = 0) => values.TryGetValue(key, out object v) && v is float f ? f : defaultValue;
-        public static string GetString(string key, string defaultValue = "") => values.TryGetValue(key, out object v) && v is string s ? s : defaultValue;
         public static void SetInt(string key, int value) => values[key] = value;
         public static void SetFloat(string key, float value) => values[key] = value;
-        public static void SetString(string key, string value) => values[key] = value;
-        public static bool HasKey(string key) => values.ContainsKey(key);
         public static void DeleteAll() => values.Clear();
     }
 
@@ -124,7 +119,6 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object message) => Console.WriteLine(message);
-        public static void LogWarning(object message) => Console.WriteLine("Warning: " + message);
         public static void LogError(object message) => Console.WriteLine("Error: " + message);
     }
 
@@ -164,6 +158,5 @@ namespace UnityEngine
             int i = Array.IndexOf(Names(), layerName);
             return string.IsNullOrEmpty(layerName) ? -1 : i;
         }
-        public static string LayerToName(int layer) => layer >= 0 && layer < Names().Length ? Names()[layer] : "";
     }
 }

@@ -26,7 +26,6 @@ namespace UnityEngine
     public class GUIStyle
     {
         public TextAnchor alignment;
-        public int fontSize;
         // Ten pixels a character, twenty high.
         public Vector2 CalcSize(GUIContent content) => new Vector2(10 * (content.text ?? "").Length, 20);
     }

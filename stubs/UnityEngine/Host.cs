@@ -54,8 +54,6 @@ namespace UnityEngine
 
         public static void SetAxis(string name, float value) => Input.axes[name] = value;
         public static void SetButton(string name, bool held) => Input.Set("button " + name, held);
-        // GetKeyDown is true in the first frame the key is held.
-        public static void SetKey(KeyCode key, bool held) => Input.Set("key " + key, held);
         // Down and held during the next frame only.
         public static void PressKey(KeyCode key) => Input.Set("key " + key, true, true);
         public static void SetMouseButton(int button, bool held) => Input.Set("mouse " + button, held);

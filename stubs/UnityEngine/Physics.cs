@@ -13,7 +13,7 @@ namespace UnityEngine
         public float mass = 1, drag, angularDrag = 0.05f;
         public Vector3 velocity, angularVelocity, centerOfMass;
         public RigidbodyInterpolation interpolation;
-        public bool freezeRotation, isKinematic, useGravity = true;
+        public bool freezeRotation, isKinematic;
         internal Vector3 force, impulse; // summed as accelerations (per second) and velocity changes
 
         public Vector3 position { get => transform.position; set => transform.position = value; }
@@ -63,7 +63,7 @@ namespace UnityEngine
 
     public struct JointSpring
     {
-        public float spring, damper, targetPosition;
+        public float spring, damper;
     }
 
     public struct WheelFrictionCurve
@@ -74,7 +74,7 @@ namespace UnityEngine
     public struct WheelHit
     {
         public Vector3 point, normal;
-        public float force, forwardSlip, sidewaysSlip;
+        public float force;
         public Collider collider;
     }
 

@@ -80,11 +80,6 @@ namespace UnityEngine
             get => materials.FirstOrDefault();
             set => materials = new[] { value };
         }
-        public Material sharedMaterial
-        {
-            get => mats.FirstOrDefault();
-            set { mats = new[] { value }; own = false; }
-        }
 
         // Centred on the object, as big as its world scale.
         public Bounds bounds => new Bounds(transform.position, transform.lossyScale);
@@ -95,7 +90,7 @@ namespace UnityEngine
     public class Camera : Behaviour
     {
         public float[] layerCullDistances = new float[32];
-        public float fieldOfView = 60, farClipPlane = 1000, depth;
+        public float depth;
     }
 
     public enum LightType { Spot, Directional, Point, Area }
@@ -120,18 +115,15 @@ namespace UnityEngine
         public float minSize = 0.1f, maxSize = 0.1f, minEnergy = 3, maxEnergy = 3, minEmission = 50, maxEmission = 50;
         public Vector3 localVelocity, worldVelocity;
         public int EmittedCount { get; private set; }
-        public Vector3 LastEmitPosition { get; private set; }
 
         public void Emit() => Emit(Mathf.RoundToInt(Random.Range(minEmission, maxEmission)));
         public void Emit(int count)
         {
             EmittedCount += count;
-            LastEmitPosition = transform.position;
         }
         public void Emit(Vector3 pos, Vector3 velocity, float size, float energy, Color color)
         {
             EmittedCount++;
-            LastEmitPosition = pos;
         }
     }
 

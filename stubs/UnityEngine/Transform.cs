@@ -12,6 +12,7 @@ namespace UnityEngine
         public Vector3 localScale = Vector3.one;
 
         // Setting the parent keeps the world position, rotation and scale, like Unity.
+        public Transform GetChild(int index) => children[index];
         public Transform parent
         {
             get => parentT;
@@ -35,8 +36,6 @@ namespace UnityEngine
             value?.children.Add(this);
         }
 
-        public int childCount => children.Count;
-        public Transform GetChild(int index) => children[index];
 
         public Vector3 position
         {
