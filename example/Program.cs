@@ -26,6 +26,21 @@ public static class Program
                 Say("{0} \"{1}\" at {2}", record.Kind, record.Text.Replace("\n", " "), record.Rect);
     }
 
+    static void ClickButton(string text)
+    {
+        GUIRecord button = Host.Drawn.Find(r => r.Kind == "Button" && r.Text == text);
+        Host.Click(button.Rect.x + 5, button.Rect.y + 5);
+        Host.RunFrames(1);
+    }
+
+    static AudioSource Sound(Car car, string clip)
+    {
+        foreach (AudioSource source in car.GetComponentsInChildren<AudioSource>())
+            if (source.clip != null && source.clip.name == clip)
+                return source;
+        return null;
+    }
+
     static Car PlayerCar()
     {
         foreach (Car car in UnityEngine.Object.FindObjectsOfType<Car>())
@@ -38,6 +53,18 @@ public static class Program
     {
         Host.Reset();
         Scenes.Register();
+
+        Section("Aerodynamics");
+        GameObject body = new GameObject("Drag Body");
+        body.AddComponent<Rigidbody>().velocity = new Vector3(0, 0, 10);
+        body.AddComponent<AerodynamicResistance>();
+        GameObject winged = new GameObject("Winged Body");
+        winged.AddComponent<Rigidbody>().velocity = new Vector3(0, 0, 20);
+        new GameObject("Wing").AddComponent<Wing>().transform.parent = winged.transform;
+        // The scripts add their forces in Update; the next physics step applies them.
+        Host.RunFrames(2);
+        Say("drag body at 10 m/s forward (unit mass): velocity after one 0.02 s step of drag {0}", body.GetComponent<Rigidbody>().velocity);
+        Say("winged body at 20 m/s: velocity after one step of downforce {0}", winged.GetComponent<Rigidbody>().velocity);
 
         Section("Controller warning");
         Host.LoadScene(Scenes.ControllerWarning);
@@ -88,6 +115,8 @@ public static class Program
         Car player = PlayerCar();
         GI_RaceDriverAbstractController driver = player.GetComponent<GI_RaceDriverAbstractController>();
         Say("scene {0}, race type {1}, race GUI {2}, {3} competitors", Application.loadedLevelName, game.RaceType, game.RenderRaceGUI, track.Competitors.Count);
+        GI_RaceCamera_Base view = GI_RaceCameraManager.Instance.GetActiveCamera();
+        Say("camera {0}: screen fade {1:0.00}, bloom threshold {2}, tonemapping exposure {3}", view.name, GI_RaceCameraManager.Instance.GetScreenFade(), view.GetComponent<BloomAndLensFlares>().bloomThreshhold, view.GetComponent<Tonemapping>().exposureAdjustment);
         Host.SetAxis("Vertical", 1);
         for (int second = 0; second < 4; second++)
         {
@@ -102,6 +131,43 @@ public static class Program
         }
         Host.SetAxis("Vertical", 0);
 
+        Section("Sliding sideways");
+        Skidmarks skids = UnityEngine.Object.FindObjectOfType<Skidmarks>();
+        ParticleEmitter smoke = skids.GetComponentInChildren<ParticleEmitter>();
+        for (int frame = 0; frame < 25; frame++)
+        {
+            player.rigidbody.velocity = player.transform.right * 20f;
+            Host.RunFrames(1);
+        }
+        Say("skid marks laid: {0}, smoke particles: {1}, skid sound playing: {2}", skids.MarkCount, smoke.EmittedCount, Sound(player, "Skid").isPlaying);
+        player.rigidbody.velocity = Vector3.zero;
+
+        Section("Night and braking");
+        track.TimeOfDay = GI_RaceTrackManager_TimeOfDay.Night;
+        Host.RunFrames(1);
+        Say("night: {0} lights on the player's car", player.GetComponentsInChildren<Light>().Length);
+        Material brakeLights = player.RearLightModels[0].renderer.materials[0];
+        player.rigidbody.velocity = player.transform.forward * 10f;
+        Host.SetAxis("Vertical", -1);
+        Host.RunFrames(2);
+        Say("braking: brake light intensity {0}", brakeLights.GetFloat("_Intensity"));
+        Host.SetAxis("Vertical", 0);
+        Host.RunSeconds(1.1f);
+        Say("a second later: brake light intensity {0}", brakeLights.GetFloat("_Intensity"));
+        track.TimeOfDay = GI_RaceTrackManager_TimeOfDay.Day;
+        Host.RunFrames(1);
+        Say("day: {0} lights on the player's car", player.GetComponentsInChildren<Light>().Length);
+
+        Section("Trigger camera");
+        GI_RaceCamera_Trigger corner = GI_RaceCameraManager.Instance.CameraTriggers[0];
+        Collider carBody = player.GetComponentInChildren<BoxCollider>();
+        Host.SendTrigger(corner.gameObject, "OnTriggerEnter", carBody);
+        Host.RunFrames(1);
+        Say("player enters the corner volume: camera {0}", GI_RaceCameraManager.Instance.GetActiveCamera().name);
+        Host.SendTrigger(corner.gameObject, "OnTriggerExit", carBody);
+        Host.RunFrames(1);
+        Say("player leaves it: camera {0}", GI_RaceCameraManager.Instance.GetActiveCamera().name);
+
         Section("Crash into the barrier");
         Vector3 front = player.transform.TransformPoint(new Vector3(0, 0.5f, 2.2f));
         Host.SendCollision(player.gameObject, "OnCollisionEnter", new Collision(Scenes.Barrier, player.transform.forward * 25f, new ContactPoint(front, -player.transform.forward)));
@@ -112,18 +178,17 @@ public static class Program
         foreach (GameObject model in player.FrontBodyModels)
             Say("{0} active {1}", model.name, model.activeSelf);
         Say("sparks emitted: {0}", UnityEngine.Object.FindObjectOfType<CrashParticleManager>().GetComponentInChildren<ParticleEmitter>().EmittedCount);
+        Say("big crash sound playing: {0}", Sound(player, "Big Crash").isPlaying);
         PrintDrawn("damage");
 
         Section("Pause menu");
         Host.PressKey(KeyCode.Escape);
         Host.RunFrames(1);
-        Say("time scale {0}", Time.timeScale);
+        Say("time scale {0}, greyscale view: {1}", Time.timeScale, GI_RaceCameraManager.Instance.GetActiveCamera().GetComponent<GrayscaleEffect>() != null);
         foreach (GUIRecord record in Host.Drawn)
             if (record.Kind == "Button" && record.Text.Length > 0)
                 Say("button \"{0}\" at {1}", record.Text, record.Rect);
-        GUIRecord resume = Host.Drawn.Find(r => r.Text == "Continue Racing");
-        Host.Click(resume.Rect.x + 5, resume.Rect.y + 5);
-        Host.RunFrames(1);
+        ClickButton("Continue Racing");
         Say("clicked Continue Racing: time scale {0}", Time.timeScale);
 
         Section("Racing to the finish");
@@ -150,6 +215,10 @@ public static class Program
         Host.RunFrames(2);
         PrintDrawn(null);
         Say("replay saved: {0}", System.IO.File.Exists(Application.dataPath + "/Replays/replaytmp.rdat"));
+        Host.PressKey(KeyCode.Escape);
+        Host.RunFrames(1);
+        ClickButton("Quit game");
+        Say("Quit game: loaded scene {0}", Application.loadedLevelName);
 
         Section("Replay");
         game.StartRace(GI_GameManager_RaceType.Replay);
