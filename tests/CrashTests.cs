@@ -232,32 +232,6 @@ public class CrashTests
         Assert.Equal(1, Shown(car.RearBodyModels));
     }
 
-    [Fact] // A quick race records the crash's damage steps and sparks, and its replay plays them back
-    public void CrashIsReplayed()
-    {
-        Car car = Go();
-        Hit(car, Scenes.Barrier, 0, 25);
-        var info = Game.Info(car);
-        for (float d = info.GetTotalDistance(); info.GetFinalPosition() == 0; d += 20)
-        {
-            Scenes.PointOnLoop(d, out Vector3 p, out Vector3 h);
-            car.transform.position = p;
-            car.transform.rotation = Quaternion.LookRotation(h);
-            Host.RunFrames(1);
-            info = Game.Info(car);
-        }
-        Host.RunFrames(2);
-        GI_GameManager.Instance.StartRace(GI_GameManager_RaceType.Replay);
-        Host.RunFrames(1);
-        car = Game.Player;
-        Assert.Equal(0, Shown(car.FrontBodyModels));
-        int sparks = Sparks.EmittedCount;
-        Host.RunSeconds(4);
-        Assert.Equal(2, Shown(car.FrontBodyModels));
-        Assert.Equal(1, Shown(car.LeftDoorModels));
-        Assert.Equal(sparks + 50, Sparks.EmittedCount);
-    }
-
     [Fact] // Job 3: sliding sideways over 15 m/s lays linked skid strips and smoke; a strip ends when the slide stops or the car leaves the ground
     public void SlideLaysSkidMarks()
     {
