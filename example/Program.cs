@@ -1,242 +1,329 @@
 using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
 using UnityEngine;
 
 /// <summary>
-/// The start: plays the host's part through the game's scenes (controller warning, main menu, the
-/// cinematic default scene, a quick race with a crash, the pause menu and the finish, its replay,
-/// and the closing credits) and prints what the game did.
+/// The start: plays the engine's part. It builds the scene named by its first argument (the
+/// controller warning by default), runs frames and applies the lines of standard input in order:
+///   &lt;seconds&gt; &lt;throttle&gt; &lt;steering&gt; [handbrake]   hold those inputs for that long
+///   key &lt;name&gt; | click &lt;button text&gt;                 press a key, click a GUI button
+///   hit &lt;layer&gt; &lt;mph&gt; &lt;degrees&gt; [left|right]        a collision to the player's car (0 head-on)
+///   track &lt;TimeOfDay&gt; &lt;Visibility&gt; &lt;Weather&gt;       the track's conditions
+///   start &lt;RaceType&gt; | menu | scene &lt;name&gt;
+/// With no input it drives a default run that finishes a quick race. Once a second and at the end
+/// it prints what the game shows.
 /// </summary>
 public static class Program
 {
-    static void Section(string title)
-    {
-        Console.WriteLine();
-        Console.WriteLine("== " + title + " ==");
-    }
+    const float FrameTime = 0.02f;
 
-    static void Say(string format, params object[] args)
-    {
-        Console.WriteLine("  " + string.Format(format, args));
-    }
+    static float clock, nextReport;
+    static readonly List<string> soundsStarted = new List<string>();
+    static readonly List<string> messages = new List<string>();
+    static readonly Dictionary<AudioSource, AudioClip> playing = new Dictionary<AudioSource, AudioClip>();
+    static readonly HashSet<(Collider, Collider)> inside = new HashSet<(Collider, Collider)>();
+    static readonly Dictionary<string, DateTime> files = new Dictionary<string, DateTime>();
+    static object lastMessage;
 
-    static void PrintDrawn(string filter)
-    {
-        foreach (GUIRecord record in Host.Drawn)
-            if (record.Text != null && record.Text.Length > 0 && (filter == null || record.Text.Contains(filter)))
-                Say("{0} \"{1}\" at {2}", record.Kind, record.Text.Replace("\n", " "), record.Rect);
-    }
+    public static void Main(string[] args) => Run(args, Console.IsInputRedirected ? Console.In : TextReader.Null);
 
-    static void ClickButton(string text)
-    {
-        GUIRecord button = Host.Drawn.Find(r => r.Kind == "Button" && r.Text == text);
-        Host.Click(button.Rect.x + 5, button.Rect.y + 5);
-        Host.RunFrames(1);
-    }
-
-    static AudioSource Sound(Car car, string clip)
-    {
-        foreach (AudioSource source in car.GetComponentsInChildren<AudioSource>())
-            if (source.clip != null && source.clip.name == clip)
-                return source;
-        return null;
-    }
-
-    static Car PlayerCar()
-    {
-        foreach (Car car in UnityEngine.Object.FindObjectsOfType<Car>())
-            if (car.HasFocus())
-                return car;
-        return null;
-    }
-
-    public static void Main()
+    public static void Run(string[] args, TextReader input)
     {
         Host.Reset();
+        Application.dataPath = Path.Combine(Directory.GetCurrentDirectory(), "data");
+        Directory.CreateDirectory(Application.dataPath);
+        clock = 0;
+        nextReport = 1;
+        soundsStarted.Clear();
+        messages.Clear();
+        playing.Clear();
+        inside.Clear();
+        files.Clear();
+        lastMessage = null;
+        NewFiles();
+
+        Scenes.BuildManagers();
         Scenes.Register();
+        Host.LoadScene(args.Length > 0 ? args[0] : Scenes.ControllerWarning);
 
-        Section("Aerodynamics");
-        GameObject body = new GameObject("Drag Body");
-        body.AddComponent<Rigidbody>().velocity = new Vector3(0, 0, 10);
-        body.AddComponent<AerodynamicResistance>();
-        GameObject winged = new GameObject("Winged Body");
-        winged.AddComponent<Rigidbody>().velocity = new Vector3(0, 0, 20);
-        new GameObject("Wing").AddComponent<Wing>().transform.parent = winged.transform;
-        // The scripts add their forces in Update; the next physics step applies them.
-        Host.RunFrames(2);
-        Say("drag body at 10 m/s forward (unit mass): velocity after one 0.02 s step of drag {0}", body.GetComponent<Rigidbody>().velocity);
-        Say("winged body at 20 m/s: velocity after one step of downforce {0}", winged.GetComponent<Rigidbody>().velocity);
-
-        Section("Controller warning");
-        Host.LoadScene(Scenes.ControllerWarning);
-        Material fade = UnityEngine.Object.FindObjectOfType<GI_SceneManager_ControllerWarning>().FadeOutMaterial;
-        for (int second = 1; Application.loadedLevelName == Scenes.ControllerWarning && second < 12; second++)
+        bool any = false;
+        string line;
+        for (int number = 1; (line = input.ReadLine()) != null; number++)
         {
-            Host.RunSeconds(1);
-            if (Application.loadedLevelName == Scenes.ControllerWarning)
-                Say("t={0}s fade alpha {1:0.00}", second, fade.GetColor("_Color").a);
+            line = line.Trim();
+            if (line.Length == 0 || line.StartsWith("#"))
+                continue;
+            any = true;
+            string error = Apply(line);
+            if (error != null)
+                Console.WriteLine("line {0}: {1}; skipped: {2}", number, error, line);
         }
-        Say("loaded scene: {0}", Application.loadedLevelName);
+        if (!any)
+            DefaultRun();
+        Report();
+    }
 
-        Section("Main menu at 1920x1080");
-        Host.SetScreenSize(1920, 1080);
-        Host.RunFrames(1);
-        Say("cursor shown: {0}", Screen.showCursor);
-        foreach (GUIRecord record in Host.Drawn)
-            Say("{0} {1} at {2}", record.Kind, record.Texture != null ? record.Texture.name : "", record.Rect);
-        Host.SetScreenSize(1680, 1050);
+    static bool Number(string text, out float value) =>
+        float.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out value);
 
-        Section("Default scene (cinematic)");
-        Host.LoadScene(Scenes.Default);
-        GI_GameManager game = GI_GameManager.Instance;
-        GI_AudioManager audio = GI_AudioManager.Instance;
-        Say("race type {0}, race GUI {1}, start sequence {2}", game.RaceType, game.RenderRaceGUI, game.PlayStartSequence);
-        Say("track volumes: music {0}, scene {1}, track1 {2}", audio.GetTrackVolume(GI_AudioTrack.Music), audio.GetTrackVolume(GI_AudioTrack.Scene), audio.GetTrackVolume(GI_AudioTrack.Track1));
-        string lastCamera = null;
-        for (int frame = 0; frame < 400; frame++)
+    // Applies one line; returns what is wrong with it, or null.
+    static string Apply(string line)
+    {
+        string[] words = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+        string rest = line.Substring(words[0].Length).Trim();
+        float seconds;
+        switch (words[0])
         {
-            Host.RunFrames(1);
-            GI_RaceCamera_Base active = GI_RaceCameraManager.Instance.GetActiveCamera();
-            if (active != null && active.name != lastCamera)
+            case "key":
+                KeyCode key;
+                if (!Enum.TryParse(rest, true, out key))
+                    return "no key named \"" + rest + "\"";
+                Host.PressKey(key);
+                Step(1);
+                return null;
+            case "click":
+                GUIRecord button = Host.Drawn.Find(r => r.Kind == "Button" && r.Text == rest);
+                if (button == null)
+                    return "no button \"" + rest + "\" on screen";
+                Host.Click(button.Rect.x + button.Rect.width / 2, button.Rect.y + button.Rect.height / 2);
+                Step(1);
+                return null;
+            case "hit":
+                return Hit(words);
+            case "track":
+                GI_RaceTrackManager_TimeOfDay time;
+                GI_RaceTrackManager_Visibility visibility;
+                GI_RaceTrackManager_Weather weather;
+                if (words.Length != 4 || !Enum.TryParse(words[1], true, out time) || !Enum.TryParse(words[2], true, out visibility) || !Enum.TryParse(words[3], true, out weather))
+                    return "expected track <TimeOfDay> <Visibility> <Weather>";
+                if (GI_RaceTrackManager.Instance == null)
+                    return "no track in this scene";
+                GI_RaceTrackManager.Instance.TimeOfDay = time;
+                GI_RaceTrackManager.Instance.Visibility = visibility;
+                GI_RaceTrackManager.Instance.Weather = weather;
+                Step(1);
+                return null;
+            case "start":
+                GI_GameManager_RaceType type;
+                if (!Enum.TryParse(rest, true, out type))
+                    return "no race type \"" + rest + "\"";
+                GI_GameManager.Instance.StartRace(type);
+                Step(1);
+                return null;
+            case "menu":
+                GI_GameManager.Instance.ShowMainMenu();
+                Step(1);
+                return null;
+            case "scene":
+                if (rest.Length == 0)
+                    return "expected scene <name>";
+                Host.LoadScene(rest);
+                Step(1);
+                return null;
+        }
+        if (!Number(words[0], out seconds))
+            return "unknown command \"" + words[0] + "\"";
+        float throttle, steering;
+        if (words.Length < 3 || words.Length > 4 || !Number(words[1], out throttle) || !Number(words[2], out steering) || (words.Length == 4 && words[3] != "handbrake"))
+            return "expected <seconds> <throttle> <steering> [handbrake]";
+        Host.SetAxis("Vertical", throttle);
+        Host.SetAxis("Horizontal", steering);
+        Host.SetButton("Jump", words.Length == 4);
+        Step(Mathf.CeilToInt(seconds / FrameTime - 1e-4f));
+        Host.SetAxis("Vertical", 0);
+        Host.SetAxis("Horizontal", 0);
+        Host.SetButton("Jump", false);
+        return null;
+    }
+
+    // hit <layer> <mph> <degrees> [left|right]: the layer's name may hold spaces.
+    static string Hit(string[] words)
+    {
+        int end = words.Length;
+        bool left = words[end - 1] == "left";
+        if (left || words[end - 1] == "right")
+            end--;
+        float mph, degrees;
+        if (end < 4 || !Number(words[end - 2], out mph) || !Number(words[end - 1], out degrees))
+            return "expected hit <layer> <mph> <degrees> [left|right]";
+        string layerName = string.Join(" ", words, 1, end - 3);
+        int layer = LayerMask.NameToLayer(layerName);
+        if (layer < 0)
+            return "no layer named \"" + layerName + "\"";
+        Car player = PlayerCar();
+        if (player == null)
+            return "no player car in this scene";
+        Collider other = UnityEngine.Object.FindObjectsOfType<Collider>().FirstOrDefault(c => c.gameObject.layer == layer && !c.isTrigger && c.attachedRigidbody != player.rigidbody);
+        if (other == null)
+            return "nothing on the " + layerName + " layer in this scene";
+
+        // The side of the car that is hit, turned from the front; the contact is on the body's edge.
+        float angle = (left ? -degrees : degrees) * Mathf.Deg2Rad;
+        Vector3 side = new Vector3(Mathf.Sin(angle), 0, Mathf.Cos(angle));
+        float reach = Mathf.Min(0.9f / Mathf.Max(Mathf.Abs(side.x), 1e-4f), 2.2f / Mathf.Max(Mathf.Abs(side.z), 1e-4f));
+        Vector3 direction = player.transform.TransformDirection(side);
+        Vector3 point = player.transform.TransformPoint(side * reach + new Vector3(0, 0.5f, 0));
+        Host.SendCollision(player.gameObject, "OnCollisionEnter", new Collision(other, direction * (mph / GI_Math.MPSTOMPH), new ContactPoint(point, -direction)));
+        Step(1);
+        return null;
+    }
+
+    static Car PlayerCar() => UnityEngine.Object.FindObjectsOfType<Car>().FirstOrDefault(car => car.HasFocus());
+
+    static bool Inside(Collider box, Vector3 point)
+    {
+        BoxCollider b = box as BoxCollider;
+        if (b == null)
+            return false;
+        Vector3 local = b.transform.InverseTransformPoint(point) - b.center;
+        return Mathf.Abs(local.x) <= b.size.x / 2 && Mathf.Abs(local.y) <= b.size.y / 2 && Mathf.Abs(local.z) <= b.size.z / 2;
+    }
+
+    // The engine's part around each frame: the ground under the player's car, trigger volumes
+    // entered and left by the cars' bodies, then the frame; then what it started.
+    static void Step(int frames)
+    {
+        for (int i = 0; i < frames; i++)
+        {
+            Collider[] colliders = UnityEngine.Object.FindObjectsOfType<Collider>();
+            Car player = PlayerCar();
+            if (player != null)
             {
-                lastCamera = active.name;
-                Say("t={0:0.00}s camera: {1}", Time.time, lastCamera);
+                Collider ground = colliders.Where(c => !c.isTrigger && (c.gameObject.layer == LayerMask.NameToLayer("OffRoad") || c.gameObject.layer == LayerMask.NameToLayer("Road")))
+                    .OrderBy(c => c.gameObject.layer == LayerMask.NameToLayer("Road")).FirstOrDefault(c => Inside(c, player.transform.position + Vector3.up * 0.5f));
+                if (ground != null)
+                    Host.Ground = ground;
             }
-            if (frame == 150)
+            foreach (Car car in UnityEngine.Object.FindObjectsOfType<Car>())
             {
-                AudioSource music = audio.GetComponent<AudioSource>();
-                Say("t={0:0.00}s music \"{1}\" playing {2}, looping {3}, volume {4:0.00}", Time.time, music.clip.name, music.isPlaying, music.loop, music.volume);
+                Collider body = car.GetComponentsInChildren<BoxCollider>().FirstOrDefault(c => c.transform.parent == car.transform);
+                foreach (Collider trigger in colliders.Where(c => c.isTrigger))
+                {
+                    if (body == null)
+                        continue;
+                    bool now = Inside(trigger, body.transform.position);
+                    if (now && inside.Add((trigger, body)))
+                        Host.SendTrigger(trigger.gameObject, "OnTriggerEnter", body);
+                    else if (!now && inside.Remove((trigger, body)))
+                        Host.SendTrigger(trigger.gameObject, "OnTriggerExit", body);
+                }
+            }
+
+            string scene = Application.loadedLevelName;
+            Host.RunFrames(1, FrameTime);
+            // A scene loaded at the end of the frame has drawn nothing yet.
+            if (Application.loadedLevelName != scene)
+                Host.Drawn.Clear();
+            clock += FrameTime;
+            Watch();
+            if (clock >= nextReport - 1e-4f)
+            {
+                Report();
+                nextReport += 1;
             }
         }
+    }
 
-        Section("Quick race");
-        game.StartRace(GI_GameManager_RaceType.QuickRace);
-        Host.RunFrames(1);
+    // Sounds that began (each named once a report) and HUD messages that came up during the frame.
+    static void Watch()
+    {
+        foreach (AudioSource source in UnityEngine.Object.FindObjectsOfType<AudioSource>())
+        {
+            AudioClip clip;
+            if (!source.isPlaying)
+                playing.Remove(source);
+            else if (!playing.TryGetValue(source, out clip) || clip != source.clip)
+            {
+                playing[source] = source.clip;
+                if (!soundsStarted.Contains(source.clip.name))
+                    soundsStarted.Add(source.clip.name);
+            }
+        }
+        GI_RaceGUIManager hud = UnityEngine.Object.FindObjectOfType<GI_RaceGUIManager>();
+        object message = hud == null ? null : typeof(GI_RaceGUIManager).GetField("CurrentMessage", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(hud);
+        if (message != null && message != lastMessage)
+            messages.Add(((GI_GUIMessageInfo)message).TheMessage);
+        lastMessage = message;
+    }
+
+    static List<string> NewFiles()
+    {
+        List<string> written = new List<string>();
+        foreach (string file in Directory.GetFiles(Application.dataPath, "*", SearchOption.AllDirectories))
+        {
+            DateTime time = File.GetLastWriteTimeUtc(file);
+            DateTime seen;
+            if (!files.TryGetValue(file, out seen) || seen != time)
+                written.Add(Path.GetRelativePath(Directory.GetCurrentDirectory(), file));
+            files[file] = time;
+        }
+        return written;
+    }
+
+    static void Report()
+    {
+        Console.WriteLine("t={0:0.00}s {1}", clock, Application.loadedLevelName);
+        Car player = PlayerCar();
+        GI_RaceTrackManager track = GI_RaceTrackManager.Instance;
+        if (player != null && track != null)
+        {
+            float steering, engine, braking;
+            player.GetHealth(out steering, out engine, out braking);
+            GI_RaceTrackManager_CompetitorInfo info = track.GetCompetitorInfo(player.GetComponent<GI_RaceDriverAbstractController>().TrackManagerID);
+            Console.WriteLine("  {0:0.0} mph, gear {1}, {2:0} rpm; health: steering {3:0.#}, engine {4:0.#}, braking {5:0.#}; lap {6}/{7}, position {8}/{9}, countdown {10}",
+                player.GetCurrentMPH(), player.GetCurrentGear(), player.GetCurrentRPM(), steering, engine, braking,
+                info.GetLap(), track.GetTotalLaps(), info.GetPosition(), track.Competitors.Count, track.GetRaceCountdown());
+        }
+        GI_RaceCamera_Base camera = GI_RaceCameraManager.Instance == null ? null : GI_RaceCameraManager.Instance.GetActiveCamera();
+        if (camera != null)
+            Console.WriteLine("  camera: {0}", camera.name);
+        IEnumerable<string> texts = Host.Drawn.Where(r => !string.IsNullOrEmpty(r.Text)).Select(r => r.Text.Replace("\n", " ")).Distinct();
+        if (texts.Any())
+            Console.WriteLine("  HUD: {0}", string.Join(" | ", texts));
+        Print("messages", messages);
+        Print("sounds started", soundsStarted);
+        Print("files written", NewFiles());
+    }
+
+    static void Print(string title, List<string> items)
+    {
+        if (items.Count > 0)
+            Console.WriteLine("  {0}: {1}", title, string.Join(", ", items));
+        items.Clear();
+    }
+
+    // The player's default run: the controller warning plays out into the menu, a quick race
+    // starts, and the host steers the player's car round the waypoints until it finishes.
+    static void DefaultRun()
+    {
+        while (Application.loadedLevelName == Scenes.ControllerWarning && clock < 20)
+            Step(1);
+        GI_GameManager_RaceType type = GI_GameManager.Instance.RaceType;
+        if (GI_RaceTrackManager.Instance == null || (type != GI_GameManager_RaceType.Race && type != GI_GameManager_RaceType.QuickRace))
+        {
+            Step(50);
+            Apply("start QuickRace");
+        }
         GI_RaceTrackManager track = GI_RaceTrackManager.Instance;
         Car player = PlayerCar();
-        GI_RaceDriverAbstractController driver = player.GetComponent<GI_RaceDriverAbstractController>();
-        Say("scene {0}, race type {1}, race GUI {2}, {3} competitors", Application.loadedLevelName, game.RaceType, game.RenderRaceGUI, track.Competitors.Count);
-        GI_RaceCamera_Base view = GI_RaceCameraManager.Instance.GetActiveCamera();
-        Say("camera {0}: screen fade {1:0.00}, bloom threshold {2}, tonemapping exposure {3}", view.name, GI_RaceCameraManager.Instance.GetScreenFade(), view.GetComponent<BloomAndLensFlares>().bloomThreshhold, view.GetComponent<Tonemapping>().exposureAdjustment);
-        Host.SetAxis("Vertical", 1);
-        for (int second = 0; second < 4; second++)
+        int target = 1;
+        while (player != null && track.GetCompetitorInfo(player.GetComponent<GI_RaceDriverAbstractController>().TrackManagerID).GetFinalPosition() == 0 && clock < 600)
         {
-            Say("countdown {0}, gear status {1}, speed {2:0.0} mph", track.GetRaceCountdown(), driver.GetGearStatus(), player.GetCurrentMPH());
-            PrintDrawn("POS");
-            Host.RunSeconds(1);
-        }
-        for (int second = 0; second < 5; second++)
-        {
-            Host.RunSeconds(1);
-            Say("after GO +{0}s: {1:0.0} mph, gear {2}, {3:0} rpm, lap {4}, position {5}", second + 1, player.GetCurrentMPH(), player.GetCurrentGear(), player.GetCurrentRPM(), track.GetCompetitorInfo(driver.TrackManagerID).GetLap(), track.GetCompetitorInfo(driver.TrackManagerID).GetPosition());
+            Vector3 to = Scenes.Loop[target] - player.transform.position;
+            to.y = 0;
+            if (to.magnitude < 15)
+                target = (target + 1) % Scenes.Loop.Length;
+            Vector3 forward = player.transform.forward;
+            float angle = Mathf.Atan2(forward.z * to.x - forward.x * to.z, forward.x * to.x + forward.z * to.z) * Mathf.Rad2Deg;
+            Host.SetAxis("Vertical", Mathf.Abs(angle) > 30 ? 0.3f : 1);
+            Host.SetAxis("Horizontal", Mathf.Clamp(angle / 20, -1, 1));
+            Step(1);
         }
         Host.SetAxis("Vertical", 0);
-
-        Section("Sliding sideways");
-        Skidmarks skids = UnityEngine.Object.FindObjectOfType<Skidmarks>();
-        ParticleEmitter smoke = skids.GetComponentInChildren<ParticleEmitter>();
-        for (int frame = 0; frame < 25; frame++)
-        {
-            player.rigidbody.velocity = player.transform.right * 20f;
-            Host.RunFrames(1);
-        }
-        Say("skid marks laid: {0}, smoke particles: {1}, skid sound playing: {2}", skids.MarkCount, smoke.EmittedCount, Sound(player, "Skid").isPlaying);
-        player.rigidbody.velocity = Vector3.zero;
-
-        Section("Night and braking");
-        track.TimeOfDay = GI_RaceTrackManager_TimeOfDay.Night;
-        Host.RunFrames(1);
-        Say("night: {0} lights on the player's car", player.GetComponentsInChildren<Light>().Length);
-        Material brakeLights = player.RearLightModels[0].renderer.materials[0];
-        player.rigidbody.velocity = player.transform.forward * 10f;
-        Host.SetAxis("Vertical", -1);
-        Host.RunFrames(2);
-        Say("braking: brake light intensity {0}", brakeLights.GetFloat("_Intensity"));
-        Host.SetAxis("Vertical", 0);
-        Host.RunSeconds(1.1f);
-        Say("a second later: brake light intensity {0}", brakeLights.GetFloat("_Intensity"));
-        track.TimeOfDay = GI_RaceTrackManager_TimeOfDay.Day;
-        Host.RunFrames(1);
-        Say("day: {0} lights on the player's car", player.GetComponentsInChildren<Light>().Length);
-
-        Section("Trigger camera");
-        GI_RaceCamera_Trigger corner = GI_RaceCameraManager.Instance.CameraTriggers[0];
-        Collider carBody = player.GetComponentInChildren<BoxCollider>();
-        Host.SendTrigger(corner.gameObject, "OnTriggerEnter", carBody);
-        Host.RunFrames(1);
-        Say("player enters the corner volume: camera {0}", GI_RaceCameraManager.Instance.GetActiveCamera().name);
-        Host.SendTrigger(corner.gameObject, "OnTriggerExit", carBody);
-        Host.RunFrames(1);
-        Say("player leaves it: camera {0}", GI_RaceCameraManager.Instance.GetActiveCamera().name);
-
-        Section("Crash into the barrier");
-        Vector3 front = player.transform.TransformPoint(new Vector3(0, 0.5f, 2.2f));
-        Host.SendCollision(player.gameObject, "OnCollisionEnter", new Collision(Scenes.Barrier, player.transform.forward * 25f, new ContactPoint(front, -player.transform.forward)));
-        Host.RunFrames(1);
-        float steering, engine, braking;
-        player.GetHealth(out steering, out engine, out braking);
-        Say("health: steering {0:0.0}, engine {1:0.0}, braking {2:0.0}", steering, engine, braking);
-        foreach (GameObject model in player.FrontBodyModels)
-            Say("{0} active {1}", model.name, model.activeSelf);
-        Say("sparks emitted: {0}", UnityEngine.Object.FindObjectOfType<CrashParticleManager>().GetComponentInChildren<ParticleEmitter>().EmittedCount);
-        Say("big crash sound playing: {0}", Sound(player, "Big Crash").isPlaying);
-        PrintDrawn("damage");
-
-        Section("Pause menu");
-        Host.PressKey(KeyCode.Escape);
-        Host.RunFrames(1);
-        Say("time scale {0}, greyscale view: {1}", Time.timeScale, GI_RaceCameraManager.Instance.GetActiveCamera().GetComponent<GrayscaleEffect>() != null);
-        foreach (GUIRecord record in Host.Drawn)
-            if (record.Kind == "Button" && record.Text.Length > 0)
-                Say("button \"{0}\" at {1}", record.Text, record.Rect);
-        ClickButton("Continue Racing");
-        Say("clicked Continue Racing: time scale {0}", Time.timeScale);
-
-        Section("Racing to the finish");
-        // The host steers the player's car round the loop.
-        GI_RaceTrackManager_CompetitorInfo info = track.GetCompetitorInfo(driver.TrackManagerID);
-        float distance = info.GetTotalDistance();
-        int lastLap = info.GetLap();
-        while (info.GetFinalPosition() == 0 && Time.time < 200)
-        {
-            distance += 60f * 0.02f;
-            Vector3 position, heading;
-            Scenes.PointOnLoop(distance, out position, out heading);
-            player.transform.position = position;
-            player.transform.rotation = Quaternion.LookRotation(heading);
-            player.rigidbody.velocity = heading * 60f;
-            Host.RunFrames(1);
-            info = track.GetCompetitorInfo(driver.TrackManagerID);
-            if (info.GetLap() != lastLap)
-            {
-                lastLap = info.GetLap();
-                Say("lap {0} begins; best lap {1}", lastLap, GI_StringUtility.FormatTime(info.GetBestLapTime()));
-            }
-        }
-        Host.RunFrames(2);
-        PrintDrawn(null);
-        Say("replay saved: {0}", System.IO.File.Exists(Application.dataPath + "/Replays/replaytmp.rdat"));
-        Host.PressKey(KeyCode.Escape);
-        Host.RunFrames(1);
-        ClickButton("Quit game");
-        Say("Quit game: loaded scene {0}", Application.loadedLevelName);
-
-        Section("Replay");
-        game.StartRace(GI_GameManager_RaceType.Replay);
-        Host.RunFrames(1);
-        player = PlayerCar();
-        for (int second = 0; Time.timeScale > 0 && second < 60; second += 5)
-        {
-            Say("replay t={0}s: player car at {1}", second, player.transform.position);
-            Host.RunSeconds(5);
-        }
-        Say("replay ended: time scale {0}, master volume {1}", Time.timeScale, AudioListener.volume);
-
-        Section("Closing credits");
-        Time.timeScale = 1;
-        AudioListener.volume = 1;
-        Host.LoadScene(Scenes.ClosingCredits);
-        Host.RunSeconds(4);
-        AudioSource song = audio.GetComponent<AudioSource>();
-        Say("music \"{0}\" volume {1:0.00}; track volumes: music {2}, scene {3}, track1 {4}", song.clip.name, song.volume, audio.GetTrackVolume(GI_AudioTrack.Music), audio.GetTrackVolume(GI_AudioTrack.Scene), audio.GetTrackVolume(GI_AudioTrack.Track1));
+        Host.SetAxis("Horizontal", 0);
+        Step(100);
     }
 }

@@ -13,10 +13,11 @@ public static class Scenes
     public const string ClosingCredits = "ClosingCredits";
     public const string Track = "Track";
 
-    // The names of the clips the game plays (the art is missing: blank placeholder clips).
-    static readonly string[] ClipNames =
+    // The names and lengths of the clips the game plays (the art is missing: blank placeholder clips).
+    static readonly (string, float)[] ClipNames =
     {
-        "Game Music 1", "GI Racing Song", "Race Countdown 3", "Race Countdown 2", "Race Countdown 1", "Race Countdown 0",
+        ("Game Music 1", 120), ("GI Racing Song", 120), ("Race Countdown 3", 1), ("Race Countdown 2", 1), ("Race Countdown 1", 1), ("Race Countdown 0", 1),
+        ("Skid", 1), ("Off Road", 1), ("Metal Screech", 1), ("Kerb Hit", 0.5f), ("Warning Lights", 1), ("Big Crash", 2), ("Small Crash", 1),
     };
 
     public static void Register()
@@ -28,9 +29,9 @@ public static class Scenes
         Host.RegisterScene(Track, BuildTrack);
     }
 
-    static AudioClip Clip(string name, float seconds)
+    static AudioClip Clip(string name)
     {
-        return AudioClip.Create(name, (int)(seconds * 1000), 1, 1000, false);
+        return System.Array.Find(GI_AudioManager.Instance.Clips, clip => clip.name == name);
     }
 
     // The persistent managers live in every scene; the copy a later scene brings removes itself.
@@ -41,8 +42,8 @@ public static class Scenes
         audio.SetActive(false);
         GI_AudioManager audioManager = audio.AddComponent<GI_AudioManager>();
         List<AudioClip> clips = new List<AudioClip>();
-        foreach (string name in ClipNames)
-            clips.Add(Clip(name, name.StartsWith("Race") ? 1f : 120f));
+        foreach ((string name, float seconds) in ClipNames)
+            clips.Add(AudioClip.Create(name, (int)(seconds * 1000), 1, 1000, false));
         audioManager.Clips = clips.ToArray();
         audio.SetActive(true);
     }
@@ -146,6 +147,11 @@ public static class Scenes
         hud.RearViewMirror = Blank("Rear View Mirror");
         hud.SpeedoLOW = Blank("Speedo LOW"); hud.SpeedoMED = Blank("Speedo MED"); hud.SpeedoHIGH = Blank("Speedo HIGH");
         hud.SpeedoNeedleLOW = Blank("Needle LOW"); hud.SpeedoNeedleMED = Blank("Needle MED"); hud.SpeedoNeedleHIGH = Blank("Needle HIGH");
+        // The HUD's skins hold the 13 custom text styles it draws with.
+        hud.RaceSkin = hud.SeldeliaGamesSkin = new GUISkin();
+        hud.RaceSkin.customStyles = new GUIStyle[13];
+        for (int i = 0; i < 13; i++)
+            hud.RaceSkin.customStyles[i] = new GUIStyle();
         hud.SpeedoGaugesLOW = Blank("Gauges LOW"); hud.SpeedoGaugesMED = Blank("Gauges MED"); hud.SpeedoGaugesHIGH = Blank("Gauges HIGH");
 
         GameObject track = new GameObject("Track Manager");
@@ -224,13 +230,13 @@ public static class Scenes
         car.AddComponent<Rigidbody>().mass = 1200;
         car.AddComponent<GI_RaceDriverController>();
         SoundController sound = car.AddComponent<SoundController>();
-        sound.SkidSound = Clip("Skid", 1);
-        sound.OffRoadSound = Clip("Off Road", 1);
-        sound.MetalScreechSound = Clip("Metal Screech", 1);
-        sound.KerbHitSound = Clip("Kerb Hit", 0.5f);
-        sound.WarningLightsSound = Clip("Warning Lights", 1);
-        sound.BigCrashSound = Clip("Big Crash", 2);
-        sound.SmallCrashSound = Clip("Small Crash", 1);
+        sound.SkidSound = Clip("Skid");
+        sound.OffRoadSound = Clip("Off Road");
+        sound.MetalScreechSound = Clip("Metal Screech");
+        sound.KerbHitSound = Clip("Kerb Hit");
+        sound.WarningLightsSound = Clip("Warning Lights");
+        sound.BigCrashSound = Clip("Big Crash");
+        sound.SmallCrashSound = Clip("Small Crash");
 
         Car carScript = car.AddComponent<Car>();
         carScript.frontWheels = new Transform[] { Wheel("Wheel FL", t, new Vector3(-0.8f, 0.4f, 1.3f)), Wheel("Wheel FR", t, new Vector3(0.8f, 0.4f, 1.3f)) };
@@ -275,6 +281,7 @@ public static class Scenes
     {
         GameObject volume = new GameObject(name);
         volume.transform.position = position;
+        volume.transform.localScale = new Vector3(30, 5, 20);
         volume.AddComponent<BoxCollider>().isTrigger = true;
         return volume.AddComponent<GI_RaceCamera_Trigger>();
     }

@@ -32,11 +32,7 @@ namespace UnityEngine
 
     public class GUISkin : Object
     {
-        public GUIStyle[] customStyles = new GUIStyle[16];
-        public GUISkin()
-        {
-            for (int i = 0; i < customStyles.Length; i++) customStyles[i] = new GUIStyle();
-        }
+        public GUIStyle[] customStyles = new GUIStyle[0];
     }
 
     public static class GUI
