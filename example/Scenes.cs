@@ -256,6 +256,8 @@ public static class Scenes
         brake.LocalPosition = new Vector3(0, 0.6f, -2.2f);
         carScript.BrakeLightList.Add(brake);
         car.AddComponent<CrashController>();
+        car.AddComponent<AerodynamicResistance>();
+        Part("Wing", t, new Vector3(0, 1.2f, -2), Vector3.one, false).AddComponent<Wing>();
 
         // The body's collider is a direct child of the car, as the trigger cameras expect.
         Part("Body", t, new Vector3(0, 0.7f, 0), new Vector3(1.8f, 1, 4.4f), false).AddComponent<BoxCollider>();

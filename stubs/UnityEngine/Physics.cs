@@ -156,12 +156,14 @@ namespace UnityEngine
             }
         }
 
-        // The grounded wheels push, brake and steer their body.
+        // The grounded wheels hold up, push, brake and steer their body.
         static void Drive(Rigidbody body, float dt)
         {
             List<WheelCollider> all = WheelsOf(body);
             List<WheelCollider> grounded = all.Where(w => w.isGrounded).ToList();
             if (grounded.Count == 0) return;
+            // The ground holds up a body standing on it.
+            if (body.velocity.y < 0) body.velocity.y = 0;
             Transform t = body.transform;
             Vector3 fwd = t.forward;
 
