@@ -27,6 +27,7 @@ public static class Program
     static readonly HashSet<(Collider, Collider)> inside = new HashSet<(Collider, Collider)>();
     static readonly Dictionary<string, DateTime> files = new Dictionary<string, DateTime>();
     static object lastMessage;
+    static readonly System.Reflection.FieldInfo currentMessage = typeof(GI_RaceGUIManager).GetField("CurrentMessage", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
 
     public static void Main(string[] args) => Run(args, Console.IsInputRedirected ? Console.In : TextReader.Null);
 
@@ -153,7 +154,7 @@ public static class Program
         int layer = LayerMask.NameToLayer(layerName);
         if (layer < 0)
             return "no layer named \"" + layerName + "\"";
-        Car player = PlayerCar();
+        Car player = Scenes.PlayerCar();
         if (player == null)
             return "no player car in this scene";
         Collider other = UnityEngine.Object.FindObjectsOfType<Collider>().FirstOrDefault(c => c.gameObject.layer == layer && !c.isTrigger && c.attachedRigidbody != player.rigidbody);
@@ -171,8 +172,6 @@ public static class Program
         return null;
     }
 
-    static Car PlayerCar() => UnityEngine.Object.FindObjectsOfType<Car>().FirstOrDefault(car => car.HasFocus());
-
     static bool Inside(Collider box, Vector3 point)
     {
         BoxCollider b = box as BoxCollider;
@@ -188,22 +187,17 @@ public static class Program
     {
         for (int i = 0; i < frames; i++)
         {
-            Collider[] colliders = UnityEngine.Object.FindObjectsOfType<Collider>();
-            Car player = PlayerCar();
+            Car player = Scenes.PlayerCar();
             if (player != null)
-            {
-                Collider ground = colliders.Where(c => !c.isTrigger && (c.gameObject.layer == LayerMask.NameToLayer("OffRoad") || c.gameObject.layer == LayerMask.NameToLayer("Road")))
-                    .OrderBy(c => c.gameObject.layer == LayerMask.NameToLayer("Road")).FirstOrDefault(c => Inside(c, player.transform.position + Vector3.up * 0.5f));
-                if (ground != null)
-                    Host.Ground = ground;
-            }
+                Host.Ground = Inside(Scenes.OffRoad, player.transform.position + Vector3.up * 0.5f) ? Scenes.OffRoad : Scenes.Road;
+            Collider[] triggers = UnityEngine.Object.FindObjectsOfType<Collider>().Where(c => c.isTrigger).ToArray();
             foreach (Car car in UnityEngine.Object.FindObjectsOfType<Car>())
             {
                 Collider body = car.GetComponentsInChildren<BoxCollider>().FirstOrDefault(c => c.transform.parent == car.transform);
-                foreach (Collider trigger in colliders.Where(c => c.isTrigger))
+                if (body == null)
+                    continue;
+                foreach (Collider trigger in triggers)
                 {
-                    if (body == null)
-                        continue;
                     bool now = Inside(trigger, body.transform.position);
                     if (now && inside.Add((trigger, body)))
                         Host.SendTrigger(trigger.gameObject, "OnTriggerEnter", body);
@@ -243,7 +237,7 @@ public static class Program
             }
         }
         GI_RaceGUIManager hud = UnityEngine.Object.FindObjectOfType<GI_RaceGUIManager>();
-        object message = hud == null ? null : typeof(GI_RaceGUIManager).GetField("CurrentMessage", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(hud);
+        object message = hud == null ? null : currentMessage.GetValue(hud);
         if (message != null && message != lastMessage)
             messages.Add(((GI_GUIMessageInfo)message).TheMessage);
         lastMessage = message;
@@ -266,7 +260,7 @@ public static class Program
     static void Report()
     {
         Console.WriteLine("t={0:0.00}s {1}", clock, Application.loadedLevelName);
-        Car player = PlayerCar();
+        Car player = Scenes.PlayerCar();
         GI_RaceTrackManager track = GI_RaceTrackManager.Instance;
         if (player != null && track != null)
         {
@@ -308,7 +302,7 @@ public static class Program
             Apply("start QuickRace");
         }
         GI_RaceTrackManager track = GI_RaceTrackManager.Instance;
-        Car player = PlayerCar();
+        Car player = Scenes.PlayerCar();
         int target = 1;
         while (player != null && track.GetCompetitorInfo(player.GetComponent<GI_RaceDriverAbstractController>().TrackManagerID).GetFinalPosition() == 0 && clock < 600)
         {

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 /// <summary>
@@ -124,6 +125,9 @@ public static class Scenes
             distance -= length;
         }
     }
+
+    // The player's car: the one the track manager gave focus.
+    public static Car PlayerCar() => Object.FindObjectsOfType<Car>().FirstOrDefault(car => car.HasFocus());
 
     // The barrier, kerb and off-road strip of the last track built, for the host's collisions.
     public static Collider Barrier, Kerb, OffRoad, Road;

@@ -36,16 +36,7 @@ static class Game
     public static GI_RaceTrackManager Track => GI_RaceTrackManager.Instance;
 
     // The player's car: the one the track manager gave focus.
-    public static Car Player
-    {
-        get
-        {
-            foreach (Car car in Object.FindObjectsOfType<Car>())
-                if (car.HasFocus())
-                    return car;
-            return null;
-        }
-    }
+    public static Car Player => Scenes.PlayerCar();
 
     public static GI_RaceDriverAbstractController Driver(Car car) => car.GetComponent<GI_RaceDriverAbstractController>();
 
