@@ -10,8 +10,11 @@ using UnityEngine;
 /// controller warning by default), runs frames and applies the lines of standard input in order:
 ///   &lt;seconds&gt; &lt;throttle&gt; &lt;steering&gt; [handbrake]   hold those inputs for that long
 ///   key &lt;name&gt; | click &lt;button text&gt;                 press a key, click a GUI button
-///   hit &lt;layer&gt; &lt;mph&gt; &lt;degrees&gt; [left|right]        a collision to the player's car (0 head-on)
+///   hit &lt;layer&gt; &lt;mph&gt; &lt;degrees&gt; [left|right] [seconds]  a collision to the player's car (0 head-on),
+///                                                    held for its seconds if given
 ///   track &lt;TimeOfDay&gt; &lt;Visibility&gt; &lt;Weather&gt;       the track's conditions
+///   screen &lt;width&gt; &lt;height&gt; | pref &lt;name&gt; &lt;integer&gt; | joystick &lt;name&gt;
+///                                                    the screen, a saved setting, a controller
 ///   start &lt;RaceType&gt; | menu | scene &lt;name&gt;
 /// With no input it drives a default run that finishes a quick race. Once a second and at the end
 /// it prints what the game shows.
@@ -107,6 +110,26 @@ public static class Program
                 GI_RaceTrackManager.Instance.Weather = weather;
                 Step(1);
                 return null;
+            case "screen":
+                int width, height;
+                if (words.Length != 3 || !int.TryParse(words[1], out width) || !int.TryParse(words[2], out height) || width <= 0 || height <= 0)
+                    return "expected screen <width> <height>";
+                Host.SetScreenSize(width, height);
+                Step(1);
+                return null;
+            case "pref":
+                int value;
+                if (words.Length < 3 || !int.TryParse(words[words.Length - 1], out value))
+                    return "expected pref <name> <integer>";
+                PlayerPrefs.SetInt(string.Join(" ", words, 1, words.Length - 2), value);
+                Step(1);
+                return null;
+            case "joystick":
+                if (rest.Length == 0)
+                    return "expected joystick <name>";
+                Host.SetJoystickNames(Input.GetJoystickNames().Append(rest).ToArray());
+                Step(1);
+                return null;
             case "start":
                 GI_GameManager_RaceType type;
                 if (!Enum.TryParse(rest, true, out type))
@@ -140,16 +163,20 @@ public static class Program
         return null;
     }
 
-    // hit <layer> <mph> <degrees> [left|right]: the layer's name may hold spaces.
+    // hit <layer> <mph> <degrees> [left|right] [seconds]: the layer's name may hold spaces.
     static string Hit(string[] words)
     {
         int end = words.Length;
+        float mph, degrees, seconds = 0;
+        // A last number after a side, or after two other numbers, is how long the contact lasts.
+        bool held = end > 4 && Number(words[end - 1], out seconds) && (words[end - 2] == "left" || words[end - 2] == "right" || Number(words[end - 3], out mph));
+        if (held)
+            end--;
         bool left = words[end - 1] == "left";
         if (left || words[end - 1] == "right")
             end--;
-        float mph, degrees;
-        if (end < 4 || !Number(words[end - 2], out mph) || !Number(words[end - 1], out degrees))
-            return "expected hit <layer> <mph> <degrees> [left|right]";
+        if (end < 4 || !Number(words[end - 2], out mph) || !Number(words[end - 1], out degrees) || (held && seconds <= 0))
+            return "expected hit <layer> <mph> <degrees> [left|right] [seconds]";
         string layerName = string.Join(" ", words, 1, end - 3);
         int layer = LayerMask.NameToLayer(layerName);
         if (layer < 0)
@@ -165,10 +192,18 @@ public static class Program
         float angle = (left ? -degrees : degrees) * Mathf.Deg2Rad;
         Vector3 side = new Vector3(Mathf.Sin(angle), 0, Mathf.Cos(angle));
         float reach = Mathf.Min(0.9f / Mathf.Max(Mathf.Abs(side.x), 1e-4f), 2.2f / Mathf.Max(Mathf.Abs(side.z), 1e-4f));
-        Vector3 direction = player.transform.TransformDirection(side);
-        Vector3 point = player.transform.TransformPoint(side * reach + new Vector3(0, 0.5f, 0));
-        Host.SendCollision(player.gameObject, "OnCollisionEnter", new Collision(other, direction * (mph / GI_Math.MPSTOMPH), new ContactPoint(point, -direction)));
-        Step(1);
+        Func<Collision> contact = () =>
+        {
+            Vector3 direction = player.transform.TransformDirection(side);
+            Vector3 point = player.transform.TransformPoint(side * reach + new Vector3(0, 0.5f, 0));
+            return new Collision(other, direction * (mph / GI_Math.MPSTOMPH), new ContactPoint(point, -direction));
+        };
+        Host.SendCollision(player.gameObject, "OnCollisionEnter", contact());
+        // A held contact goes on touching the car: the engine sends OnCollisionStay each physics step.
+        if (held)
+            Host.PhysicsStep = () => Host.SendCollision(player.gameObject, "OnCollisionStay", contact());
+        Step(held ? Mathf.CeilToInt(seconds / FrameTime - 1e-4f) : 1);
+        Host.PhysicsStep = null;
         return null;
     }
 
@@ -267,9 +302,9 @@ public static class Program
             float steering, engine, braking;
             player.GetHealth(out steering, out engine, out braking);
             GI_RaceTrackManager_CompetitorInfo info = track.GetCompetitorInfo(player.GetComponent<GI_RaceDriverAbstractController>().TrackManagerID);
-            Console.WriteLine("  {0:0.0} mph, gear {1}, {2:0} rpm; health: steering {3:0.#}, engine {4:0.#}, braking {5:0.#}; lap {6}/{7}, position {8}/{9}, countdown {10}",
+            Console.WriteLine("  {0:0.0} mph, heading {11:0}°, gear {1}, {2:0} rpm; health: steering {3:0.#}, engine {4:0.#}, braking {5:0.#}; lap {6}/{7}, position {8}/{9}, countdown {10}",
                 player.GetCurrentMPH(), player.GetCurrentGear(), player.GetCurrentRPM(), steering, engine, braking,
-                info.GetLap(), track.GetTotalLaps(), info.GetPosition(), track.Competitors.Count, track.GetRaceCountdown());
+                info.GetLap(), track.GetTotalLaps(), info.GetPosition(), track.Competitors.Count, track.GetRaceCountdown(), player.transform.eulerAngles.y);
         }
         GI_RaceCamera_Base camera = GI_RaceCameraManager.Instance == null ? null : GI_RaceCameraManager.Instance.GetActiveCamera();
         if (camera != null)
@@ -277,6 +312,9 @@ public static class Program
         IEnumerable<string> texts = Host.Drawn.Where(r => !string.IsNullOrEmpty(r.Text)).Select(r => r.Text.Replace("\n", " ")).Distinct();
         if (texts.Any())
             Console.WriteLine("  HUD: {0}", string.Join(" | ", texts));
+        IEnumerable<string> pictures = Host.Drawn.Where(r => r.Texture != null).Select(r => r.Texture.name).Distinct();
+        if (pictures.Any())
+            Console.WriteLine("  pictures: {0}", string.Join(", ", pictures));
         Print("messages", messages);
         Print("sounds started", soundsStarted);
         Print("files written", NewFiles());

@@ -64,6 +64,7 @@ public static class Scenes
         GI_QuickRaceGUIManager menu = new GameObject("Quick Race GUI").AddComponent<GI_QuickRaceGUIManager>();
         menu.FitMode = GI_GUIResultsFitMode.Offset;
         menu.BackgroundTexture = new Texture2D(1920, 1280);
+        menu.BackgroundTexture.name = "Menu Background";
     }
 
     public static void BuildDefault()

@@ -17,14 +17,23 @@ public class ExampleTests
         return output.ToString();
     }
 
-    // Each command reaches the game; bad lines are reported with their number and skipped.
+    // Each command reaches the game; bad lines are reported with their number and skipped. The
+    // saved mirror setting and the wheel take effect in the race that starts after them.
     [Fact]
     public void LinesDriveTheGameAndBadOnesAreSkipped()
     {
         string output = Run(string.Join("\n",
-            "start QuickRace", "3 0 0", "12 1 0", "hit Track Barriers 56 0", "1 0 0",
+            "pref Mirror Quality 2", "joystick Racing Wheel", "screen 1024 768", "start QuickRace", "3 0 0",
+            "screen 1920 1080", "12 1 0", "1 1 1", "hit Track Barriers 28 90 left 2", "hit Track Barriers 56 0", "1 0 0",
             "track Night HeavyFog Wet", "key Escape", "1 0 0", "click Quit game",
-            "jump 3", "2 full 0", "hit Nowhere 10 0", "click Fly"), "MainMenu");
+            "jump 3", "2 full 0", "hit Nowhere 10 0", "click Fly",
+            "screen wide 768", "pref Mirror Quality high", "joystick", "hit Track Barriers 28 90 left 0"), "MainMenu");
+        Assert.Contains("pictures: Countdown, Rear View Mirror, Speedo LOW", output);
+        Assert.Contains("pictures: Rear View Mirror, Speedo HIGH", output);
+        // The wheel keeps the full turn at speed (123° without it).
+        Assert.Contains("heading 156°", output);
+        // The held scrape wears the steering and brakes; the side hit alone leaves them whole.
+        Assert.Contains("steering 99.9, engine 100, braking 99.9", output);
         Assert.Contains("countdown 1", output);
         Assert.Contains("Race Countdown 3", output);
         Assert.Contains("camera: Orbit Camera", output);
@@ -32,10 +41,14 @@ public class ExampleTests
         Assert.Contains("messages: Player has taken some damage!", output);
         Assert.Contains("HUD: Race Paused | Continue Racing", output);
         Assert.Matches(@"s MainMenu\s*$", output);
-        Assert.Contains("line 10: unknown command \"jump\"; skipped: jump 3", output);
-        Assert.Contains("line 11: expected <seconds> <throttle> <steering> [handbrake]; skipped: 2 full 0", output);
-        Assert.Contains("line 12: no layer named \"Nowhere\"", output);
-        Assert.Contains("line 13: no button \"Fly\" on screen", output);
+        Assert.Contains("line 16: unknown command \"jump\"; skipped: jump 3", output);
+        Assert.Contains("line 17: expected <seconds> <throttle> <steering> [handbrake]; skipped: 2 full 0", output);
+        Assert.Contains("line 18: no layer named \"Nowhere\"", output);
+        Assert.Contains("line 19: no button \"Fly\" on screen", output);
+        Assert.Contains("line 20: expected screen <width> <height>", output);
+        Assert.Contains("line 21: expected pref <name> <integer>", output);
+        Assert.Contains("line 22: expected joystick <name>", output);
+        Assert.Contains("line 23: expected hit <layer> <mph> <degrees> [left|right] [seconds]", output);
     }
 
     // With no input the controller warning leads to the menu, and the host drives a quick race to

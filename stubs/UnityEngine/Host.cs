@@ -13,6 +13,8 @@ namespace UnityEngine
         public static List<GUIRecord> Drawn = new List<GUIRecord>();
         // The last address given to Application.OpenURL.
         public static string OpenedUrl;
+        // Called after each physics step, for the host to deliver the contacts it holds.
+        public static Action PhysicsStep;
 
         // Destroys every object (kept ones too) and puts every engine state back to its start.
         public static void Reset()
@@ -32,6 +34,7 @@ namespace UnityEngine
             Application.loadedLevelName = "";
             Application.dataPath = Application.NewTempFolder();
             OpenedUrl = null;
+            PhysicsStep = null;
         }
 
         public static void RegisterScene(string name, Action build) => Scene.scenes[name] = build;

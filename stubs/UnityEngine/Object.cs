@@ -377,6 +377,7 @@ namespace UnityEngine
                 inFixed = true;
                 Pass("FixedUpdate");
                 Physics.Step(Time.fixedDeltaTime);
+                Host.PhysicsStep?.Invoke();
                 inFixed = false;
             }
             RunStarts();
