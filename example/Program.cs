@@ -73,6 +73,9 @@ public static class Program
     static bool Number(string text, out float value) =>
         float.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out value);
 
+    // The whole frames that cover the given seconds.
+    static int Frames(float seconds) => Mathf.CeilToInt(seconds / FrameTime - 1e-4f);
+
     // Applies one line; returns what is wrong with it, or null.
     static string Apply(string line)
     {
@@ -156,7 +159,7 @@ public static class Program
         Host.SetAxis("Vertical", throttle);
         Host.SetAxis("Horizontal", steering);
         Host.SetButton("Jump", words.Length == 4);
-        Step(Mathf.CeilToInt(seconds / FrameTime - 1e-4f));
+        Step(Frames(seconds));
         Host.SetAxis("Vertical", 0);
         Host.SetAxis("Horizontal", 0);
         Host.SetButton("Jump", false);
@@ -202,7 +205,7 @@ public static class Program
         // A held contact goes on touching the car: the engine sends OnCollisionStay each physics step.
         if (held)
             Host.PhysicsStep = () => Host.SendCollision(player.gameObject, "OnCollisionStay", contact());
-        Step(held ? Mathf.CeilToInt(seconds / FrameTime - 1e-4f) : 1);
+        Step(held ? Frames(seconds) : 1);
         Host.PhysicsStep = null;
         return null;
     }
