@@ -6,7 +6,7 @@ public class AerodynamicResistance : MonoBehaviour {
 	/// </summary>
 	public Vector3 coefficients = new Vector3(3, 4, 0.5f);
 	
-	void Update() {
+	void FixedUpdate() {
 		Vector3 localVelocity = transform.InverseTransformDirection(rigidbody.velocity);
 		Vector3 localVelocitySqr = new Vector3(Mathf.Abs(localVelocity.x), Mathf.Abs(localVelocity.y), Mathf.Abs(localVelocity.z));
 		// Per axis force = -2*c*v*|v|, quadratic and always against motion. Example: 10 m/s

@@ -781,8 +781,7 @@ public class Car : MonoBehaviour {
 			// Use special values provided for when handbraking. 
             if(handbrake && wheel.rearWheel)
             {
-                // ApplyBrakeTorque runs after this in the same step. It rewrites brakeTorque on
-                // every wheel whenever forward speed is at least 0.01 m/s.
+                // ApplyBrakeTorque runs after this in the same step and leaves these wheels as set here.
                 wheel.collider.brakeTorque = this.handbrakeTorque;
                 wheel.collider.sidewaysFriction = handbrakeWFC;
             }
@@ -820,8 +819,7 @@ public class Car : MonoBehaviour {
 			);	
 		
 		// 1.2041 is the density of air in kg/m^3. With the defaults, 0.5 * 0.25 * 2 * 1.2041 =
-		// 0.301. At 30 m/s forward that gives 0.301 * 900 = 271, applied as an impulse each fixed
-		// step.
+		// 0.301. At 30 m/s forward that gives 0.301 * 900 = 271 N.
 		float dragConst = 0.5f * this.coefDrag * this.frontalArea * 1.2041f;
 		
 		dragVec.x = dragVec.x * (dragConst * this.sideAreaMultiplier);
@@ -845,11 +843,11 @@ public class Car : MonoBehaviour {
 		if( gearStatus == GI_RaceDriverController_GearStatus.Engaged )
         {
             // Apply air drag
-			MyRigidBody.AddForce(MyTransform.TransformDirection(dragVec), ForceMode.Impulse);
+			MyRigidBody.AddForce(MyTransform.TransformDirection(dragVec), ForceMode.Force);
 			
 			// Apply wheel friction
 			if(this.canDrive)
-				MyRigidBody.AddForce(rollingResistanceVec, ForceMode.Impulse);
+				MyRigidBody.AddForce(rollingResistanceVec, ForceMode.Force);
 		}
 	}
 
@@ -895,6 +893,8 @@ public class Car : MonoBehaviour {
 		if(Mathf.Abs(relVel.z) < 0.01) return;
 
 		foreach (Wheel wheel in this.wheels){
+			// The handbrake holds the rear wheels.
+			if(handbrake && wheel.rearWheel) continue;
 			// Stop the brake if need be. 
 			if(Mathf.Sign(this.throttle) == Mathf.Sign(relVel.z)){
 				wheel.collider.brakeTorque = 0;
@@ -1332,7 +1332,7 @@ public class Car : MonoBehaviour {
 			// (This is actually fake rotation. We just rotate the graphic without regards to where the wheel is facing.
 			// The physics side of things is hiden behind the graphics and is often of a different angle than the appearance/mesh of the wheel.)
 			if(curWheel.frontWheel || (curWheel.rearWheel && !this.handbrake)){ 			
-				if(!this.TrackManager.IsReplayPlaybackPaused())
+				if(this.TrackManager == null || !this.TrackManager.IsReplayPlaybackPaused())
                     curWheel.tireGraphic.Rotate(Vector3.right, curWheel.collider.rpm * 2 * Mathf.PI/60 *  Time.deltaTime * 360/2/Mathf.PI);
                 else
                     curWheel.tireGraphic.Rotate(Vector3.right * 1400 * (this.GetCurrentMPS() / this.topSpeed) * deltaTimeOverride);
@@ -1340,7 +1340,7 @@ public class Car : MonoBehaviour {
 		}
         
         #region OffRoad_SlipMotion
-        if(n < 1)
+        if(n < 1 && MySoundController != null)
         {
             MySoundController.Skid(false, 0f);
         }
@@ -1354,8 +1354,9 @@ public class Car : MonoBehaviour {
             // n counts grounded wheels; p counts grounded wheels on the OffRoad layer above 2 m/s,
             // and only while focused. Above 40 m/s (about 89 mph) each such wheel adds 10000 N of
             // backward force and a random upward force of up to 18000 N.
-            MyRigidBody.AddRelativeForce(-Vector3.forward * (10000 * p));
-            MyRigidBody.AddRelativeForce(Vector3.up * (Random.Range(0, (18000 * p))));
+            // This runs once a frame, so each frame gives its share of the force as an impulse.
+            MyRigidBody.AddRelativeForce(-Vector3.forward * (10000 * p) * Time.deltaTime, ForceMode.Impulse);
+            MyRigidBody.AddRelativeForce(Vector3.up * (Random.Range(0, (18000 * p))) * Time.deltaTime, ForceMode.Impulse);
         }
         #endregion
 		

@@ -40,8 +40,8 @@ public class GI_RaceCamera_WowCamera : GI_RaceCamera_Base
 	void Start()
     {
         Vector3 angles = transform.eulerAngles;
-        x = angles.x;
-        y = angles.y;
+        x = angles.y;
+        y = angles.x;
         currentDistance = distance;
         desiredDistance = distance;
         correctedDistance = distance;
@@ -67,9 +67,9 @@ public class GI_RaceCamera_WowCamera : GI_RaceCamera_Base
 
         // Calculate rotation angles
         float actualTargetAngle = Target.eulerAngles.y;
-        // Yaw eases from the camera's current heading toward the target's: at rotationDampening 1
-        // and 0.02 s, 2% of the gap per frame.
-        float currentAngle = transform.eulerAngles.y;
+        // Yaw eases from the camera's heading, turned by any drag, toward the target's: at
+        // rotationDampening 1 and 0.02 s, 2% of the gap per frame.
+        float currentAngle = x;
 
         // lerp towards desired target points
         x = Mathf.LerpAngle(currentAngle, actualTargetAngle, rotationDampening * Time.deltaTime);

@@ -737,11 +737,11 @@ public class GI_RaceGUIManager : MonoBehaviour
         }
 
         //steering
-        if (r < 65.0f)
+        if (r < 30.0f)
         {
             GUI.DrawTextureWithTexCoords(SteeringLight_ScreenRect_MED, SpeedoGaugesMED, SteeringLight_TexRect_RED);
         }
-        else if (r < 85.0f)
+        else if (r < 75.0f)
         {
             GUI.DrawTextureWithTexCoords(SteeringLight_ScreenRect_MED, SpeedoGaugesMED, SteeringLight_TexRect_AMBER);
         }

@@ -356,9 +356,9 @@ public class GI_RacingReplaySystem
 				// pose. An empty stream makes the index -1, which would throw.
 				GI_ReplayStreamKey keyA = stream[Mathf.Min(_playHead, stream.Count-1)];
 				GI_ReplayStreamKey keyB = stream[Mathf.Min(_playHead+1, stream.Count-1)];
-				// The playhead steps every (rate - 1) calls but the blend divides by rate. With
-				// rate 5 the blend only reaches 3/5 = 0.6 before the next key takes over.
-				float lerpStep = (float)_frameCounter / _sampleFrequency;
+				// The playhead steps every (rate - 1) calls, so the blend divides by that too (at least
+				// 1, as rates 1 and 2 both step on every call). With rate 5 it runs 0, 1/4, 2/4, 3/4.
+				float lerpStep = (float)_frameCounter / Mathf.Max(_sampleFrequency-1, 1);
 				
 				if(keyA != null && keyB != null)
 				{
@@ -465,6 +465,8 @@ public class GI_RacingReplaySystem
 					}
 				} // end switch
 				
+				// This event has fired; the head moves on to the next.
+				_eventHead = i + 1;
 			} // end for
 			
 		}// end else
@@ -496,12 +498,17 @@ public class GI_RacingReplaySystem
 		// a negative index to a positive and what not.
 		if(oldPlayHead != _playHead)
 		{
-			// Walks one key at a time in either direction and sets each car's state at every step.
-			// The pose that remains is the one from the step just before the target.
+			// Walks one key at a time in either direction and sets each car's state at every step,
+			// the target's included, so the pose that remains is the target's.
 			int step = oldPlayHead;		
 			
 			while(step != _playHead)
 			{			
+				if(step < _playHead)
+					step++;
+				else if(step > _playHead)
+					step--;
+				
 				for(int i =0; i < _competitors.Count; i++)
 				{
 					GI_RaceTrackManager_Competitor comp = _competitors[i];
@@ -526,11 +533,6 @@ public class GI_RacingReplaySystem
 					}
 						
 				}// end foreach
-				
-				if(step < _playHead)
-					step++;
-				else if(step > _playHead)
-					step--;
 			}
 		}
 			
@@ -582,10 +584,9 @@ public class GI_RacingReplaySystem
 		}
 		else
 		{
-			// Clamps the head so the backward walk starts from the last event. With no events the
-			// head becomes -1 and the loop does not run.
-			if(_eventHead > _eventStream.Count-1)
-				_eventHead = _eventStream.Count-1;
+			// The backward walk starts from the last fired event, the one before the head. With
+			// none fired the head becomes -1 and the loop does not run.
+			_eventHead = Mathf.Min(_eventHead, _eventStream.Count) - 1;
 
 			while(_eventHead >= 0)
 			{
@@ -624,6 +625,9 @@ public class GI_RacingReplaySystem
 				
 				_eventHead--;
 			}// end while
+			
+			// The head is left on the first event undone, the next to fire.
+			_eventHead++;
 		}
 	} // end GI_ReplaySystem::SeekToFrame.
 	
@@ -725,6 +729,8 @@ public class GI_RacingReplaySystem
 		
 		// serialize into memory then write into our list of lists
 		_totalFrameCount = 0;
+		_eventStream.Clear();
+		_eventHead = 0;
 
 		int uncompressedSize;
 		byte[] uncompressedBuff;

@@ -19,7 +19,7 @@ public class Wing : MonoBehaviour {
 		}
 	}
 	
-	void Update() {
+	void FixedUpdate() {
 		// With no rigidbody found the wing does nothing.
 		if (body != null) {
 			// Scales with speed squared. The negative default pushes along -up: at 20 m/s the

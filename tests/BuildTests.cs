@@ -15,21 +15,23 @@ public class BuildTests
         return body;
     }
 
-    // Drag per local axis -2·c·v·|v| in world space: local v (-3, 2, 10) gives (54, -32, -100) local = (-100, -32, -54) world.
-    [Fact]
-    public void AerodynamicResistancePushesAgainstLocalVelocity()
+    // Drag per local axis -2·c·v·|v| in world space: local v (-3, 2, 10) gives (54, -32, -100) local = (-100, -32, -54) world,
+    // once a physics step, at one frame a step or four.
+    [Theory, InlineData(0.02f), InlineData(0.005f)]
+    public void AerodynamicResistancePushesAgainstLocalVelocity(float frameTime)
     {
         Game.Reset();
         Rigidbody body = Body("Car", 50, new Vector3(10, 2, 3));
         body.transform.rotation = Quaternion.Euler(0, 90, 0);
         body.gameObject.AddComponent<AerodynamicResistance>();
-        Host.RunFrames(2);
+        Host.RunSeconds(0.02f, frameTime);
         Near(new Vector3(10, 2, 3) + new Vector3(-100, -32, -54) * (0.02f / 50), body.velocity);
     }
 
-    // Lift liftCoefficient·speed² along the wing's up (-x here) goes to the first rigidbody above it; a wing without one does nothing.
-    [Fact]
-    public void WingLiftsFirstRigidbodyUpTheHierarchy()
+    // Lift liftCoefficient·speed² along the wing's up (-x here) goes to the first rigidbody above it, once a physics step at one
+    // frame a step or four; a wing without one does nothing.
+    [Theory, InlineData(0.02f), InlineData(0.005f)]
+    public void WingLiftsFirstRigidbodyUpTheHierarchy(float frameTime)
     {
         Game.Reset();
         Rigidbody outer = Body("Outer", 100, new Vector3(0, 0, 20));
@@ -46,7 +48,7 @@ public class BuildTests
         StringWriter log = new StringWriter();
         TextWriter was = Console.Out;
         Console.SetOut(log);
-        try { Host.RunFrames(2); } finally { Console.SetOut(was); }
+        try { Host.RunSeconds(0.02f, frameTime); } finally { Console.SetOut(was); }
         Near(new Vector3(0.04f, 0, 20), inner.velocity);
         Near(new Vector3(0, 0, 20), outer.velocity);
         Near(new Vector3(0, 0, 20), free.velocity);

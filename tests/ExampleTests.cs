@@ -24,14 +24,14 @@ public class ExampleTests
     {
         string output = Run(string.Join("\n",
             "pref Mirror Quality 2", "joystick Racing Wheel", "screen 1024 768", "start QuickRace", "3 0 0",
-            "screen 1920 1080", "12 1 0", "1 1 1", "hit Track Barriers 28 90 left 2", "hit Track Barriers 56 0", "1 0 0",
+            "screen 1920 1080", "4 0.5 0", "6 0.06 0", "hit Track Barriers 28 90 left 2", "hit Track Barriers 56 0", "1 0.06 1",
             "track Night HeavyFog Wet", "key Escape", "1 0 0", "click Quit game",
             "jump 3", "2 full 0", "hit Nowhere 10 0", "click Fly",
             "screen wide 768", "pref Mirror Quality high", "joystick", "hit Track Barriers 28 90 left 0"), "MainMenu");
         Assert.Contains("pictures: Countdown, Rear View Mirror, Speedo LOW", output);
         Assert.Contains("pictures: Rear View Mirror, Speedo HIGH", output);
-        // The wheel keeps the full turn at speed (123° without it).
-        Assert.Contains("heading 156°", output);
+        // The wheel keeps the full turn at speed (132° without it).
+        Assert.Contains("heading 175°", output);
         // The held scrape wears the steering and brakes; the side hit alone leaves them whole.
         Assert.Contains("steering 99.9, engine 100, braking 99.9", output);
         Assert.Contains("countdown 1", output);

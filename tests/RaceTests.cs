@@ -1,4 +1,6 @@
+using System.IO;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 using RT = GI_GameManager_RaceType;
@@ -40,7 +42,7 @@ public class RaceTests
         Host.RunFrames(1);
     }
 
-    [Fact] // Job 1: held until GO, then accelerates, shifts up and down, steers less at speed (not with a wheel), brakes, handbrake locks the rear tires.
+    [Fact] // Job 1: held until GO, then accelerates, shifts up and down, steers less at speed (not with a wheel), brakes, handbrake locks and brakes the rear tires.
     public void DriveACar()
     {
         Game.StartRace(RT.QuickRace);
@@ -76,7 +78,7 @@ public class RaceTests
         Host.SetAxis("Vertical", -1);
         Host.RunFrames(1);
         Assert.All(Wheels(car), w => Assert.True(w.brakeTorque >= car.brakeTorque));
-        Assert.InRange(car.GetCurrentMPH(), 0, mph - 1);
+        Assert.InRange(car.GetCurrentMPH(), 0, mph - 0.5f);
 
         Host.SetAxis("Vertical", 1);
         Host.SetButton("Jump", true);
@@ -85,6 +87,14 @@ public class RaceTests
         Host.RunFrames(3);
         Assert.True(rear.localEulerAngles == rearTurn);
         Assert.False(front.localEulerAngles == frontTurn);
+        Assert.All(Wheels(car).Skip(car.frontWheels.Length), w => Assert.Equal(car.handbrakeTorque, w.brakeTorque));
+
+        // Coasting in gear from 30 m/s, drag and rolling resistance take about 1 m/s in a second.
+        Host.SetButton("Jump", false);
+        Host.SetAxis("Vertical", 0);
+        car.rigidbody.velocity = car.transform.forward * 30;
+        Host.RunSeconds(1);
+        Assert.InRange(car.rigidbody.velocity.magnitude, 28, 29.5f);
 
         Game.Reset();
         Host.SetJoystickNames("Pad", "Racing Wheel");
@@ -121,6 +131,22 @@ public class RaceTests
         float y = car.rigidbody.velocity.y;
         Host.RunFrames(2);
         Assert.True(car.rigidbody.velocity.y <= y);
+
+        // Each frame holds back by its share: three quarter-step frames before the physics step give 3 × 0.005 s × 40000 N / 1200 kg.
+        car.transform.position = new Vector3(0, 0, 10);
+        car.rigidbody.velocity = rival.rigidbody.velocity = Vector3.forward * 50;
+        Host.RunFrames(4, 0.005f);
+        Assert.Equal(0.5f, rival.rigidbody.velocity.z - car.rigidbody.velocity.z, 2);
+
+        // A car in the air with no track manager in the scene and no sound controller runs without error.
+        Game.Reset();
+        Car loose = Scenes.BuildCar("Loose Car", Vector3.up * 5).GetComponent<Car>();
+        typeof(Car).GetField("MySoundController", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(loose, null);
+        StringWriter log = new StringWriter();
+        TextWriter was = System.Console.Out;
+        System.Console.SetOut(log);
+        try { Host.RunFrames(2); } finally { System.Console.SetOut(was); }
+        Assert.Equal("", log.ToString());
     }
 
     [Fact] // Job 2: lap, times, place, standings, countdown with one sound per value, message queue, mirror and speedo sizes.

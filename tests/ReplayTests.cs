@@ -76,6 +76,7 @@ public class ReplayTests
         Assert.True(File.Exists(FilePath));
 
         GI_RacingReplaySystem r = Reader();
+        r.LoadCompressed(); // a second load replaces the first, events too
         int id = Game.Info(p).GetGameManagerID();
         Assert.Equal(steps / 4, r.GetFrameCount());
         for (int s = 0; s < 2; s++)
@@ -96,7 +97,7 @@ public class ReplayTests
         Assert.Equal(1000f, ((GI_ReplayEvent_CrashParticles)events[1]).Strength);
     }
 
-    // Job 2: a Replay moves the cars between the keys (step 302 is 2/5 from key 75 to key 76), fires the crash at its step and stops the game at the end.
+    // Job 2: a Replay moves the cars between the keys (step 302 is 2/4 from key 75 to key 76), fires the crash once at its step and stops the game at the end.
     [Fact]
     public void ReplayPlaysTheRecordedRace()
     {
@@ -122,9 +123,10 @@ public class ReplayTests
         Assert.Equal(25f * GI_Math.MPSTOMPH / 100f * GI_AudioManager.Instance.GetTrackVolume(GI_AudioTrack.Track1), bang.volume, 4);
 
         Host.RunFrames(302 - Crash);
-        Assert.Equal(Vector3.Lerp(Pose[304], Pose[308], 0.4f), p.transform.position);
+        AssertDamage(p, 2, 1);
+        Assert.Equal(Vector3.Lerp(Pose[304], Pose[308], 0.5f), p.transform.position);
         Host.RunFrames(1);
-        Assert.Equal(Vector3.Lerp(Pose[304], Pose[308], 0.6f), p.transform.position);
+        Assert.Equal(Vector3.Lerp(Pose[304], Pose[308], 0.75f), p.transform.position);
 
         Host.RunFrames(4 * keys - 1 - 303);
         Assert.Equal(1f, Time.timeScale);
@@ -133,7 +135,8 @@ public class ReplayTests
         Assert.Equal(0f, AudioListener.volume);
     }
 
-    // Job 3: seeking forward applies the crash's damage only past its step, seeking back to it undoes it.
+    // Job 3: seeking puts the cars at the target key; forward applies the crash's damage only past its step, back to it undoes
+    // it, and back to a later key keeps it, once, through the next step.
     [Fact]
     public void SeekAppliesAndUndoesDamage()
     {
@@ -160,6 +163,10 @@ public class ReplayTests
         r.SeekToFrame(Crash / 4);
         AssertDamage(p, 0, 0);
         r.SeekToFrame(Crash / 4 + 20);
+        AssertDamage(p, 2, 1);
+        Assert.Equal(Pose[Crash + 84], p.transform.position);
+        r.SeekToFrame(Crash / 4 + 10);
+        r.Advance();
         AssertDamage(p, 2, 1);
         r.SeekToFrame(2);
         Assert.Equal(2, r.GetCurrentFrame());

@@ -171,7 +171,8 @@ namespace UnityEngine
             foreach (WheelCollider w in grounded)
             {
                 push += w.motorTorque / w.radius;
-                hold += w.brakeTorque / w.radius;
+                // A locked wheel holds no more than the grip of its share of the body's weight.
+                hold += Mathf.Min(w.brakeTorque / w.radius, body.mass * 9.81f / all.Count);
             }
             body.velocity += fwd * (push / body.mass * dt);
             float v = Vector3.Dot(body.velocity, fwd);
