@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using UnityEngine;
 using Xunit;
 
@@ -45,14 +43,11 @@ public class BuildTests
         wing.AddComponent<Wing>();
         Rigidbody free = Body("Free", 100, new Vector3(0, 0, 20));
         new GameObject("Loose Wing").AddComponent<Wing>();
-        StringWriter log = new StringWriter();
-        TextWriter was = Console.Out;
-        Console.SetOut(log);
-        try { Host.RunSeconds(0.02f, frameTime); } finally { Console.SetOut(was); }
+        string log = Game.Logged(() => Host.RunSeconds(0.02f, frameTime));
         Near(new Vector3(0.04f, 0, 20), inner.velocity);
         Near(new Vector3(0, 0, 20), outer.velocity);
         Near(new Vector3(0, 0, 20), free.velocity);
-        Assert.DoesNotContain("Error", log.ToString());
+        Assert.DoesNotContain("Error", log);
     }
 
     // The Track scene's main and rear-view cameras cull their layers at the scripts' distances.

@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -207,10 +205,7 @@ public class CameraTests
     [Fact]
     public void PauseGreysTheViewAndFadeEasesOut()
     {
-        StringWriter log = new StringWriter();
-        TextWriter was = Console.Out;
-        Console.SetOut(log);
-        try
+        string log = Game.Logged(() =>
         {
             Game.StartRace(RT.Race);
             Near(0.98f, M.GetScreenFade());
@@ -224,9 +219,8 @@ public class CameraTests
             Host.PressKey(KeyCode.Escape);
             Host.RunFrames(1);
             Assert.False(Active.GetComponent<GrayscaleEffect>());
-        }
-        finally { Console.SetOut(was); }
-        Assert.DoesNotContain("Error", log.ToString());
+        });
+        Assert.DoesNotContain("Error", log);
     }
 
     // While the mirror renders none of the player's active renderers show, also a model a damage step brings in.

@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using Xunit;
 
@@ -7,15 +6,7 @@ using Xunit;
 /// </summary>
 public class ExampleTests
 {
-    static string Run(string input, params string[] args)
-    {
-        TextWriter console = Console.Out;
-        StringWriter output = new StringWriter();
-        Console.SetOut(output);
-        try { Program.Run(args, new StringReader(input)); }
-        finally { Console.SetOut(console); }
-        return output.ToString();
-    }
+    static string Run(string input, params string[] args) => Game.Logged(() => Program.Run(args, new StringReader(input)));
 
     // Each command reaches the game; bad lines are reported with their number and skipped. The
     // saved mirror setting and the wheel take effect in the race that starts after them.

@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using UnityEngine;
 using Xunit;
 
@@ -44,4 +46,15 @@ static class Game
 
     // Runs past the countdown to just after GO.
     public static void ToGo() => Host.RunSeconds(3.1f);
+
+    // Runs the steps and returns what they wrote to the console (the engine logs errors there).
+    public static string Logged(Action run)
+    {
+        TextWriter was = Console.Out;
+        StringWriter log = new StringWriter();
+        Console.SetOut(log);
+        try { run(); }
+        finally { Console.SetOut(was); }
+        return log.ToString();
+    }
 }

@@ -1,4 +1,3 @@
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
@@ -142,11 +141,7 @@ public class RaceTests
         Game.Reset();
         Car loose = Scenes.BuildCar("Loose Car", Vector3.up * 5).GetComponent<Car>();
         typeof(Car).GetField("MySoundController", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(loose, null);
-        StringWriter log = new StringWriter();
-        TextWriter was = System.Console.Out;
-        System.Console.SetOut(log);
-        try { Host.RunFrames(2); } finally { System.Console.SetOut(was); }
-        Assert.Equal("", log.ToString());
+        Assert.Equal("", Game.Logged(() => Host.RunFrames(2)));
     }
 
     [Fact] // Job 2: lap, times, place, standings, countdown with one sound per value, message queue, mirror and speedo sizes.
