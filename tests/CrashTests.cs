@@ -54,7 +54,7 @@ public class CrashTests
         return Mathf.RoundToInt(n * .02f / 7.04f);
     }
 
-    [Fact] // Job 1: a head-on barrier hit over 40 mph wears the engine by Z·0.3, crumples the front twice and both sides
+    [Fact] // A head-on barrier hit over 40 mph wears the engine by Z·0.3, crumples the front twice and both sides
     public void HardHeadOnHitCrumplesTheCar()
     {
         Car car = Go();
@@ -180,7 +180,7 @@ public class CrashTests
         Assert.Equal(100 - .003f, rival.SteeringHealth, 4);
     }
 
-    [Fact] // Job 2: a side hit taking steering below 85 shows the warning on the HUD with the warning lights; health stops at 0
+    [Fact] // A side hit taking steering below 85 shows the warning on the HUD with the warning lights; health stops at 0
     public void DamageWarnings()
     {
         Car car = Go();
@@ -232,7 +232,7 @@ public class CrashTests
         Assert.Equal(1, Shown(car.RearBodyModels));
     }
 
-    [Fact] // Job 3: sliding sideways over 15 m/s lays linked skid strips and smoke; a strip ends when the slide stops or the car leaves the ground
+    [Fact] // Sliding sideways over 15 m/s lays linked skid strips and smoke; a strip ends when the slide stops or the car leaves the ground
     public void SlideLaysSkidMarks()
     {
         Car car = Go();

@@ -41,7 +41,7 @@ public class RaceTests
         Host.RunFrames(1);
     }
 
-    [Fact] // Job 1: held until GO, then accelerates, shifts up and down, steers less at speed (not with a wheel), brakes, handbrake locks and brakes the rear tires.
+    [Fact] // Held until GO, then accelerates, shifts up and down, steers less at speed (not with a wheel), brakes, handbrake locks and brakes the rear tires.
     public void DriveACar()
     {
         Game.StartRace(RT.QuickRace);
@@ -102,7 +102,7 @@ public class RaceTests
         Assert.Equal(Game.Player.maximumTurn, Game.Player.minimumTurn);
     }
 
-    [Fact] // Job 1 branches: in the air the wheels hang and do not steer; fast off-road the player's car is held back and bounced.
+    [Fact] // In the air the wheels hang and do not steer; fast off-road the player's car is held back and bounced.
     public void CarInTheAirAndOffRoad()
     {
         Game.StartRace(RT.QuickRace);
@@ -144,7 +144,7 @@ public class RaceTests
         Assert.Equal("", Game.Logged(() => Host.RunFrames(2)));
     }
 
-    [Fact] // Job 2: lap, times, place, standings, countdown with one sound per value, message queue, mirror and speedo sizes.
+    [Fact] // Lap, times, place, standings, countdown with one sound per value, message queue, mirror and speedo sizes.
     public void RaceHud()
     {
         Game.StartRace(RT.QuickRace);
@@ -187,7 +187,7 @@ public class RaceTests
         Assert.Equal(1, Tex("Rear View Mirror"));
     }
 
-    [Fact] // Job 3: Escape pauses; Continue, Reset Car, Retire, Restart and Quit work; the logo opens the maker's site.
+    [Fact] // Escape pauses; Continue, Reset Car, Retire, Restart and Quit work; the logo opens the maker's site.
     public void PauseMenu()
     {
         Game.StartRace(RT.QuickRace);
@@ -240,7 +240,7 @@ public class RaceTests
         Assert.True(Application.loadedLevelName == Scenes.MainMenu && Time.timeScale == 1);
     }
 
-    [Fact] // Job 4: night or fog builds the lights, day and normal removes them, braking lights the brake lights for a second.
+    [Fact] // Night or fog builds the lights, day and normal removes them, braking lights the brake lights for a second.
     public void CarLights()
     {
         Game.StartRace(RT.QuickRace);

@@ -62,7 +62,7 @@ public class ReplayTests
         Assert.True(p.RightDoorModels[side].activeSelf);
     }
 
-    // Job 1: the finish saves the file a frame later; one key per car every 4 steps, the crash's events at its step.
+    // The finish saves the file a frame later; one key per car every 4 steps, the crash's events at its step.
     [Fact]
     public void RaceWithCrashSavesReplayAtFinish()
     {
@@ -97,7 +97,7 @@ public class ReplayTests
         Assert.Equal(1000f, ((GI_ReplayEvent_CrashParticles)events[1]).Strength);
     }
 
-    // Job 2: a Replay moves the cars between the keys (step 302 is 2/4 from key 75 to key 76), fires the crash once at its step and stops the game at the end.
+    // A Replay moves the cars between the keys (step 302 is 2/4 from key 75 to key 76), fires the crash once at its step and stops the game at the end.
     [Fact]
     public void ReplayPlaysTheRecordedRace()
     {
@@ -135,7 +135,7 @@ public class ReplayTests
         Assert.Equal(0f, AudioListener.volume);
     }
 
-    // Job 3: seeking puts the cars at the target key; forward applies the crash's damage only past its step, back to it undoes
+    // Seeking puts the cars at the target key; forward applies the crash's damage only past its step, back to it undoes
     // it, and back to a later key keeps it, once, through the next step.
     [Fact]
     public void SeekAppliesAndUndoesDamage()

@@ -25,7 +25,7 @@ public class SceneTests
         Assert.True(Music.loop && Music.isPlaying);
     }
 
-    // Job 1: fade in, hold until a key (or 5 s), fade out, then the main menu.
+    // Fade in, hold until a key (or 5 s), fade out, then the main menu.
     [Fact]
     public void ControllerWarningFadesHoldsAndOpensMainMenu()
     {
@@ -48,7 +48,7 @@ public class SceneTests
         Assert.Equal(Scenes.MainMenu, Application.loadedLevelName);
     }
 
-    // Job 2: the menu shows the cursor and fits its background to the width.
+    // The menu shows the cursor and fits its background to the width.
     [Fact]
     public void MainMenuShowsCursorAndFitsBackground()
     {
@@ -63,7 +63,7 @@ public class SceneTests
         Assert.Equal(new Rect(0, 0, 1920, 1080), Background());
     }
 
-    // Job 3: cinematic setup, looping music fading in over 3 s to the Music volume.
+    // Cinematic setup, looping music fading in over 3 s to the Music volume.
     [Fact]
     public void DefaultSceneIsCinematicWithMusicFadingIn()
     {
@@ -76,7 +76,7 @@ public class SceneTests
         Assert.Equal(1f, Music.volume);
     }
 
-    // Job 4: same cinematic setup, its own song, only Music audible.
+    // Same cinematic setup, its own song, only Music audible.
     [Fact]
     public void ClosingCreditsPlayTheSongWithOnlyMusicAudible()
     {
@@ -84,7 +84,7 @@ public class SceneTests
         Cinematic("GI Racing Song", 0f);
     }
 
-    // Job 5: countdown on Scene, car sounds on Track1, at their volumes.
+    // Countdown on Scene, car sounds on Track1, at their volumes.
     [Fact]
     public void RaceSoundsPlayOnTheirTracks()
     {
@@ -139,7 +139,7 @@ public class SceneTests
         Assert.Equal(0.8f, Src(player, "Kerb Hit").volume);
     }
 
-    // Job 6: StartRace from the main menu loads the track with the HUD; Quit game returns to the menu.
+    // StartRace from the main menu loads the track with the HUD; Quit game returns to the menu.
     [Fact]
     public void StartRaceFromMenuAndQuitFromPauseMenu()
     {
