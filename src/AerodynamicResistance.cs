@@ -8,10 +8,10 @@ public class AerodynamicResistance : MonoBehaviour {
 	
 	void FixedUpdate() {
 		Vector3 localVelocity = transform.InverseTransformDirection(rigidbody.velocity);
-		Vector3 localVelocitySqr = new Vector3(Mathf.Abs(localVelocity.x), Mathf.Abs(localVelocity.y), Mathf.Abs(localVelocity.z));
+		Vector3 localVelocityAbs = new Vector3(Mathf.Abs(localVelocity.x), Mathf.Abs(localVelocity.y), Mathf.Abs(localVelocity.z));
 		// Per axis force = -2*c*v*|v|, quadratic and always against motion. Example: 10 m/s
 		// forward with z 0.5 gives -100.
-		Vector3 rel = Vector3.Scale(Vector3.Scale(localVelocity, localVelocitySqr), -2.0f * coefficients);
+		Vector3 rel = Vector3.Scale(Vector3.Scale(localVelocity, localVelocityAbs), -2.0f * coefficients);
 		rigidbody.AddForce(transform.TransformDirection(rel));
 	}
 }

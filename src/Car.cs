@@ -1185,8 +1185,8 @@ public class Car : MonoBehaviour {
 		WheelCollider curWheelCollider = null;
 		WheelHit CorrWheelHit;
 		int i = -1;
-		int n = 0;
-		int p = 0;
+		int groundedWheels = 0;
+		int offRoadWheels = 0;
 
 		// Check only if we are drifting (sideways velocity of the car is breaking the static friction coefficent)
 		float carLocalRightVel = Mathf.Abs(Vector3.Dot(MyTransform.right, MyRigidBody.velocity));
@@ -1210,7 +1210,7 @@ public class Car : MonoBehaviour {
             
             if(curWheelCollider.GetGroundHit(out CorrWheelHit))
             {
-                n++;
+                groundedWheels++;
                 // OffRoad Layer Check
                 if (Focus && CorrWheelHit.collider.gameObject.layer == LayerMask.NameToLayer("OffRoad"))
                 {
@@ -1221,7 +1221,7 @@ public class Car : MonoBehaviour {
                             MySoundController.PlayOffRoad(true, Mathf.Clamp((1.0f - (relativeVelocity.magnitude / topSpeed)), 0.45f, 0.65f));
                         }
                         
-                        p++;
+                        offRoadWheels++;
                     }
                 }
 
@@ -1340,23 +1340,23 @@ public class Car : MonoBehaviour {
 		}
         
         #region OffRoad_SlipMotion
-        if(n < 1 && MySoundController != null)
+        if(groundedWheels < 1 && MySoundController != null)
         {
             MySoundController.Skid(false, 0f);
         }
 
-        if(n == 0)
+        if(groundedWheels == 0)
         {
             isSlipping = false; // custom control for off-ground drift sound
         }
-        else if(p > 0 && relativeVelocity.magnitude > 40)
+        else if(offRoadWheels > 0 && relativeVelocity.magnitude > 40)
         {
-            // n counts grounded wheels; p counts grounded wheels on the OffRoad layer above 2 m/s,
-            // and only while focused. Above 40 m/s (about 89 mph) each such wheel adds 10000 N of
+            // offRoadWheels counts grounded wheels on the OffRoad layer above 2 m/s, and only while
+            // focused. Above 40 m/s (about 89 mph) each such wheel adds 10000 N of
             // backward force and a random upward force of up to 18000 N.
             // This runs once a frame, so each frame gives its share of the force as an impulse.
-            MyRigidBody.AddRelativeForce(-Vector3.forward * (10000 * p) * Time.deltaTime, ForceMode.Impulse);
-            MyRigidBody.AddRelativeForce(Vector3.up * (Random.Range(0, (18000 * p))) * Time.deltaTime, ForceMode.Impulse);
+            MyRigidBody.AddRelativeForce(-Vector3.forward * (10000 * offRoadWheels) * Time.deltaTime, ForceMode.Impulse);
+            MyRigidBody.AddRelativeForce(Vector3.up * (Random.Range(0, (18000 * offRoadWheels))) * Time.deltaTime, ForceMode.Impulse);
         }
         #endregion
 		

@@ -629,17 +629,15 @@ public class GI_RaceGUIManager : MonoBehaviour
         //distance gauge
         GUI.Label(new Rect(54, 63, 78, 13), distanceGauge, GUI.skin.customStyles[7]);
 
-        float r, b, w;
-        // GetHealth's second out value goes to w and drives the engine light. The third goes to b
-        // and drives the brake light.
-        TheCar.GetHealth(out r, out w, out b);
+        float steeringHealth, brakingHealth, engineHealth;
+        TheCar.GetHealth(out steeringHealth, out engineHealth, out brakingHealth);
 
         //engine
-        if (w < 30.0f)
+        if (engineHealth < 30.0f)
         {
             GUI.DrawTextureWithTexCoords(EngineLight_ScreenRect_LOW, SpeedoGaugesLOW, EngineLight_TexRect_RED);
         }
-        else if (w < 75.0f)
+        else if (engineHealth < 75.0f)
         {
             GUI.DrawTextureWithTexCoords(EngineLight_ScreenRect_LOW, SpeedoGaugesLOW, EngineLight_TexRect_AMBER);
         }
@@ -649,11 +647,11 @@ public class GI_RaceGUIManager : MonoBehaviour
         }
 
         //brakes
-        if (b < 30.0f)
+        if (brakingHealth < 30.0f)
         {
             GUI.DrawTextureWithTexCoords(BrakingLight_ScreenRect_LOW, SpeedoGaugesLOW, BrakingLight_TexRect_RED);
         }
-        else if (b < 75.0f)
+        else if (brakingHealth < 75.0f)
         {
             GUI.DrawTextureWithTexCoords(BrakingLight_ScreenRect_LOW, SpeedoGaugesLOW, BrakingLight_TexRect_AMBER);
         }
@@ -663,11 +661,11 @@ public class GI_RaceGUIManager : MonoBehaviour
         }
 
         //steering
-        if (r < 30.0f)
+        if (steeringHealth < 30.0f)
         {
             GUI.DrawTextureWithTexCoords(SteeringLight_ScreenRect_LOW, SpeedoGaugesLOW, SteeringLight_TexRect_RED);
         }
-        else if (r < 75.0f)
+        else if (steeringHealth < 75.0f)
         {
             GUI.DrawTextureWithTexCoords(SteeringLight_ScreenRect_LOW, SpeedoGaugesLOW, SteeringLight_TexRect_AMBER);
         }
@@ -705,15 +703,15 @@ public class GI_RaceGUIManager : MonoBehaviour
         //distance gauge
         GUI.Label(new Rect(87, 89, 78, 13), distanceGauge, GUI.skin.customStyles[6]);
 
-        float r, b, w;
-        TheCar.GetHealth(out r, out w, out b);
+        float steeringHealth, brakingHealth, engineHealth;
+        TheCar.GetHealth(out steeringHealth, out engineHealth, out brakingHealth);
 
         //engine
-        if (w < 30.0f)
+        if (engineHealth < 30.0f)
         {
             GUI.DrawTextureWithTexCoords(EngineLight_ScreenRect_MED, SpeedoGaugesMED, EngineLight_TexRect_RED);
         }
-        else if (w < 75.0f)
+        else if (engineHealth < 75.0f)
         {
             GUI.DrawTextureWithTexCoords(EngineLight_ScreenRect_MED, SpeedoGaugesMED, EngineLight_TexRect_AMBER);
         }
@@ -723,11 +721,11 @@ public class GI_RaceGUIManager : MonoBehaviour
         }
 
         //brakes
-        if (b < 30.0f)
+        if (brakingHealth < 30.0f)
         {
             GUI.DrawTextureWithTexCoords(BrakingLight_ScreenRect_MED, SpeedoGaugesMED, BrakingLight_TexRect_RED);
         }
-        else if (b < 75.0f)
+        else if (brakingHealth < 75.0f)
         {
             GUI.DrawTextureWithTexCoords(BrakingLight_ScreenRect_MED, SpeedoGaugesMED, BrakingLight_TexRect_AMBER);
         }
@@ -737,11 +735,11 @@ public class GI_RaceGUIManager : MonoBehaviour
         }
 
         //steering
-        if (r < 30.0f)
+        if (steeringHealth < 30.0f)
         {
             GUI.DrawTextureWithTexCoords(SteeringLight_ScreenRect_MED, SpeedoGaugesMED, SteeringLight_TexRect_RED);
         }
-        else if (r < 75.0f)
+        else if (steeringHealth < 75.0f)
         {
             GUI.DrawTextureWithTexCoords(SteeringLight_ScreenRect_MED, SpeedoGaugesMED, SteeringLight_TexRect_AMBER);
         }
@@ -777,15 +775,15 @@ public class GI_RaceGUIManager : MonoBehaviour
         //distance gauge
         GUI.Label(new Rect(106, 102, 78, 13), distanceGauge, GUI.skin.customStyles[8]);
 
-        float r, b, w;
-        TheCar.GetHealth(out r, out w, out b);
+        float steeringHealth, brakingHealth, engineHealth;
+        TheCar.GetHealth(out steeringHealth, out engineHealth, out brakingHealth);
 
         //engine
-        if (w < 30.0f)
+        if (engineHealth < 30.0f)
         {
             GUI.DrawTextureWithTexCoords(EngineLight_ScreenRect_HIGH, SpeedoGaugesHIGH, EngineLight_TexRect_RED);
         }
-        else if (w < 75.0f)
+        else if (engineHealth < 75.0f)
         {
             GUI.DrawTextureWithTexCoords(EngineLight_ScreenRect_HIGH, SpeedoGaugesHIGH, EngineLight_TexRect_AMBER);
         }
@@ -795,11 +793,11 @@ public class GI_RaceGUIManager : MonoBehaviour
         }
 
         //brakes
-        if (b < 30.0f)
+        if (brakingHealth < 30.0f)
         {
             GUI.DrawTextureWithTexCoords(BrakingLight_ScreenRect_HIGH, SpeedoGaugesHIGH, BrakingLight_TexRect_RED);
         }
-        else if (b < 75.0f)
+        else if (brakingHealth < 75.0f)
         {
             GUI.DrawTextureWithTexCoords(BrakingLight_ScreenRect_HIGH, SpeedoGaugesHIGH, BrakingLight_TexRect_AMBER);
         }
@@ -809,11 +807,11 @@ public class GI_RaceGUIManager : MonoBehaviour
         }
 
         //steering
-        if (r < 30.0f)
+        if (steeringHealth < 30.0f)
         {
             GUI.DrawTextureWithTexCoords(SteeringLight_ScreenRect_HIGH, SpeedoGaugesHIGH, SteeringLight_TexRect_RED);
         }
-        else if (r < 75.0f)
+        else if (steeringHealth < 75.0f)
         {
             GUI.DrawTextureWithTexCoords(SteeringLight_ScreenRect_HIGH, SpeedoGaugesHIGH, SteeringLight_TexRect_AMBER);
         }
