@@ -255,7 +255,7 @@ public class Car : MonoBehaviour {
 
             myLightComponent.renderMode = info.lightRenderMode;
 
-            myLightComponent.cullingMask = (int)info.myLayerMask;
+            myLightComponent.cullingMask = info.myLayerMask;
 
             info.Light = myLightComponent;
 
@@ -281,7 +281,7 @@ public class Car : MonoBehaviour {
             myLightComponent.flare = info.BrakeFlare;
             myLightComponent.renderMode = LightRenderMode.ForceVertex;
 
-            myLightComponent.cullingMask = (int)info.myLayerMask;
+            myLightComponent.cullingMask = info.myLayerMask;
 
             info.Light = myLightComponent;
 
@@ -1137,7 +1137,7 @@ public class Car : MonoBehaviour {
 		if( this.BrakeLightsMaterial != null )
 		{
 			this.BrakeLightsOn = true;
-			this.BrakeLightsMaterial.SetFloat("_Intensity",Mathf.Abs(50.0f));
+			this.BrakeLightsMaterial.SetFloat("_Intensity",50.0f);
 			this.BrakeLightsMaterial.SetColor("_VMColor", BrakeLightsMaterial_VMColor);
 
             foreach(CarBrakeLightInfo lightInfo in BrakeLightList)
@@ -1276,7 +1276,7 @@ public class Car : MonoBehaviour {
 								// emitCount.
 								for(int e=0;e<=emitCount;e++)
 								{
-									float particleEmitTime = Mathf.InverseLerp(particleTime0, particleTime1, (float)(firstEmitTime + e));
+									float particleEmitTime = Mathf.InverseLerp(particleTime0, particleTime1, firstEmitTime + e);
 									this.skidSmoke.Emit(Vector3.Lerp(curWheel.lastEmitPosition,CorrWheelHit.point,particleEmitTime) + new Vector3(Random.Range(-0.1f,0.1f), Random.Range(-0.1f,0.1f), Random.Range(-0.1f,0.1f)), velocity + curWheel.wheelVelo * .05f, Random.Range(this.skidSmoke.minSize, this.skidSmoke.maxSize), Random.Range(this.skidSmoke.minEnergy,this.skidSmoke.maxEnergy), Color.white);
 								}
 							}

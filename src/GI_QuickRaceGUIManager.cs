@@ -32,19 +32,19 @@ public class GI_QuickRaceGUIManager : MonoBehaviour {
 		if(FitMode==GI_GUIResultsFitMode.Offset) {
 			// Offset mode keeps a 1920x1280 (3:2) frame at full width; a 1920x1080 screen gives a
 			// height of 1280 and an offset of -100.
-			TempHeightRef=1280*((float)Screen.width/(float)1920);
+			TempHeightRef=1280*((float)Screen.width/1920);
 			// Centers the frame vertically; the offset goes negative when the frame is taller than
 			// the screen, cropping top and bottom.
-			Offset=((float)Screen.height-TempHeightRef)/2;
+			Offset=(Screen.height-TempHeightRef)/2;
 		} else {
-			TempHeightRef=(float)Screen.height;
+			TempHeightRef=Screen.height;
 			Offset=0;
 		}
 		
 		///if we have a background texture
 		if(BackgroundTexture) {
 			//draw it
-			Rect BackgroundRect=new Rect(0,Offset,(float)Screen.width,TempHeightRef);
+			Rect BackgroundRect=new Rect(0,Offset,Screen.width,TempHeightRef);
 			GUI.DrawTexture(BackgroundRect,BackgroundTexture);
 		}
 	}

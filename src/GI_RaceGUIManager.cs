@@ -218,8 +218,8 @@ public class GI_RaceGUIManager : MonoBehaviour
 
         // All HUD rects are laid out for a 1680x1050 screen and scaled by this matrix. For
         // example, at 1280x720 the ratios are about 0.762 and 0.686.
-        float widthRatio = ((float)Screen.width) / 1680.0f;
-        float heightRatio = ((float)Screen.height) / 1050.0f;
+        float widthRatio = Screen.width / 1680.0f;
+        float heightRatio = Screen.height / 1050.0f;
 
         Matrix4x4 oldValue = GUI.matrix;
         GUI.matrix = Matrix4x4.TRS(new Vector3(0.0f, 0.0f, 0), Quaternion.identity, new Vector3(widthRatio, heightRatio, 1.0f));

@@ -9,6 +9,6 @@ public class MainCam_LayerCullDistance : MonoBehaviour {
 		layers[17] = 200; // Props
 		layers[19] = 200; // Signs
 		
-		base.camera.layerCullDistances = layers;
+		camera.layerCullDistances = layers;
 	}
 }

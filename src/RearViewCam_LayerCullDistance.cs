@@ -12,6 +12,6 @@ public class RearViewCam_LayerCullDistance : MonoBehaviour {
 		layers[18] = 30; // Armco
 		layers[19] = 20; // Signs
 		
-		base.camera.layerCullDistances = layers;
+		camera.layerCullDistances = layers;
 	}
 }
