@@ -421,13 +421,11 @@ public class Car : MonoBehaviour {
 
 	private void SetFrontDamageModel()
 	{			
-		bool enabled = false;	
 		for(int i=0;i<this.FrontBodyModels.Length;i++)
 		{
 			// Exactly one model per side is active: the one at the current damage index.
-			enabled = (i == this.FrontDamageIndex) ? true : false;
 			if( this.FrontBodyModels[i] )
-				this.FrontBodyModels[i].SetActive(enabled);	
+				this.FrontBodyModels[i].SetActive(i == this.FrontDamageIndex);	
 			if( GI_RaceCameraManager.Instance != null ) //refresh the rear view renderers to process any deactivated renderers
 				GI_RaceCameraManager.Instance.RefreshRearViewMirrorRenderers();
 		}
@@ -435,12 +433,10 @@ public class Car : MonoBehaviour {
 	
 	private void SetRearDamageModel()
 	{
-		bool enabled = false;	
 		for(int i=0;i<this.RearBodyModels.Length;i++)
 		{
-			enabled = (i == this.RearDamageIndex) ? true : false;
 			if( this.RearBodyModels[i] )
-				this.RearBodyModels[i].SetActive(enabled);	
+				this.RearBodyModels[i].SetActive(i == this.RearDamageIndex);	
 			if( GI_RaceCameraManager.Instance != null ) //refresh the rear view renderers to process any deactivated renderers
 				GI_RaceCameraManager.Instance.RefreshRearViewMirrorRenderers();
 		}
@@ -448,12 +444,10 @@ public class Car : MonoBehaviour {
 	
 	private void SetLeftDamageModel()
 	{
-		bool enabled = false;	
 		for(int i=0;i<this.LeftDoorModels.Length;i++)
 		{
-			enabled = (i == this.LeftDamageIndex) ? true : false;
 			if( this.LeftDoorModels[i] )
-				this.LeftDoorModels[i].SetActive(enabled);	
+				this.LeftDoorModels[i].SetActive(i == this.LeftDamageIndex);	
 			if( GI_RaceCameraManager.Instance != null ) //refresh the rear view renderers to process any deactivated renderers
 				GI_RaceCameraManager.Instance.RefreshRearViewMirrorRenderers();
 		}
@@ -461,12 +455,10 @@ public class Car : MonoBehaviour {
 	
 	private void SetRightDamageModel()
 	{
-		bool enabled = false;	
 		for(int i=0;i<this.RightDoorModels.Length;i++)
 		{
-			enabled = (i == this.RightDamageIndex) ? true : false;
 			if( this.RightDoorModels[i] )
-				this.RightDoorModels[i].SetActive(enabled);	
+				this.RightDoorModels[i].SetActive(i == this.RightDamageIndex);	
 			if( GI_RaceCameraManager.Instance != null ) //refresh the rear view renderers to process any deactivated renderers
 				GI_RaceCameraManager.Instance.RefreshRearViewMirrorRenderers();
 		}

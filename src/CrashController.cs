@@ -158,10 +158,8 @@ public class CrashController : MonoBehaviour
 									{
 										if (GI_RaceTrackManager.Instance != null )
 										{
-											GI_ReplayEvent_CrashSound ReplayEvent = new GI_ReplayEvent_CrashSound(GI_Replay_EventType.BigCrashSound, MyCar.GetReplayStream(), ScreechVolume);
-											GI_RaceTrackManager.Instance.RegisterReplayEvent(ReplayEvent);
-											GI_ReplayEvent_CrashParticles ReplayEvent2 = new GI_ReplayEvent_CrashParticles(GI_Replay_EventType.CrashParticles, MyCar.GetReplayStream(), collInfo.contacts[0].point, 1000.0f);
-											GI_RaceTrackManager.Instance.RegisterReplayEvent(ReplayEvent2);
+											GI_RaceTrackManager.Instance.RegisterReplayEvent(new GI_ReplayEvent_CrashSound(GI_Replay_EventType.BigCrashSound, MyCar.GetReplayStream(), ScreechVolume));
+											GI_RaceTrackManager.Instance.RegisterReplayEvent(new GI_ReplayEvent_CrashParticles(GI_Replay_EventType.CrashParticles, MyCar.GetReplayStream(), collInfo.contacts[0].point, 1000.0f));
 										}
 									}
 								}
@@ -191,10 +189,8 @@ public class CrashController : MonoBehaviour
 									{
 										if (GI_RaceTrackManager.Instance != null )
 										{
-											GI_ReplayEvent_CrashSound ReplayEvent = new GI_ReplayEvent_CrashSound(GI_Replay_EventType.SmallCrashSound, MyCar.GetReplayStream(), ScreechVolume);
-											GI_RaceTrackManager.Instance.RegisterReplayEvent(ReplayEvent);
-											GI_ReplayEvent_CrashParticles ReplayEvent2 = new GI_ReplayEvent_CrashParticles(GI_Replay_EventType.CrashParticles, MyCar.GetReplayStream(), collInfo.contacts[0].point, 200.0f);
-											GI_RaceTrackManager.Instance.RegisterReplayEvent(ReplayEvent2);
+											GI_RaceTrackManager.Instance.RegisterReplayEvent(new GI_ReplayEvent_CrashSound(GI_Replay_EventType.SmallCrashSound, MyCar.GetReplayStream(), ScreechVolume));
+											GI_RaceTrackManager.Instance.RegisterReplayEvent(new GI_ReplayEvent_CrashParticles(GI_Replay_EventType.CrashParticles, MyCar.GetReplayStream(), collInfo.contacts[0].point, 200.0f));
 										}
 									}
 								}
@@ -221,10 +217,8 @@ public class CrashController : MonoBehaviour
 									{
 										if (GI_RaceTrackManager.Instance != null )
 										{
-											GI_ReplayEvent_CrashSound ReplayEvent = new GI_ReplayEvent_CrashSound(GI_Replay_EventType.BigCrashSound, MyCar.GetReplayStream(), ScreechVolume);
-											GI_RaceTrackManager.Instance.RegisterReplayEvent(ReplayEvent);
-											GI_ReplayEvent_CrashParticles ReplayEvent2 = new GI_ReplayEvent_CrashParticles(GI_Replay_EventType.CrashParticles, MyCar.GetReplayStream(), collInfo.contacts[0].point, 1000.0f);
-											GI_RaceTrackManager.Instance.RegisterReplayEvent(ReplayEvent2);
+											GI_RaceTrackManager.Instance.RegisterReplayEvent(new GI_ReplayEvent_CrashSound(GI_Replay_EventType.BigCrashSound, MyCar.GetReplayStream(), ScreechVolume));
+											GI_RaceTrackManager.Instance.RegisterReplayEvent(new GI_ReplayEvent_CrashParticles(GI_Replay_EventType.CrashParticles, MyCar.GetReplayStream(), collInfo.contacts[0].point, 1000.0f));
 										}
 									}
 								}
@@ -242,8 +236,7 @@ public class CrashController : MonoBehaviour
 								}
 								if (GI_RaceTrackManager.Instance != null )
 								{
-									GI_ReplayEvent_CrashSound ReplayEvent = new GI_ReplayEvent_CrashSound(GI_Replay_EventType.SmallCrashSound, MyCar.GetReplayStream(), ScreechVolume);
-									GI_RaceTrackManager.Instance.RegisterReplayEvent(ReplayEvent);
+									GI_RaceTrackManager.Instance.RegisterReplayEvent(new GI_ReplayEvent_CrashSound(GI_Replay_EventType.SmallCrashSound, MyCar.GetReplayStream(), ScreechVolume));
 								}
 							}
 						}
@@ -291,8 +284,7 @@ public class CrashController : MonoBehaviour
 									}
 									if (GI_RaceTrackManager.Instance != null )
 									{
-										GI_ReplayEvent_CrashParticles ReplayEvent = new GI_ReplayEvent_CrashParticles(GI_Replay_EventType.CrashParticles, MyCar.GetReplayStream(), collInfo.contacts[0].point, 130.0f);
-										GI_RaceTrackManager.Instance.RegisterReplayEvent(ReplayEvent);
+										GI_RaceTrackManager.Instance.RegisterReplayEvent(new GI_ReplayEvent_CrashParticles(GI_Replay_EventType.CrashParticles, MyCar.GetReplayStream(), collInfo.contacts[0].point, 130.0f));
 									}
 								}
 							}
@@ -310,8 +302,7 @@ public class CrashController : MonoBehaviour
 									}
 									if (GI_RaceTrackManager.Instance != null )
 									{
-										GI_ReplayEvent_CrashParticles ReplayEvent = new GI_ReplayEvent_CrashParticles(GI_Replay_EventType.CrashParticles, MyCar.GetReplayStream(), collInfo.contacts[0].point, 130.0f);
-										GI_RaceTrackManager.Instance.RegisterReplayEvent(ReplayEvent);
+										GI_RaceTrackManager.Instance.RegisterReplayEvent(new GI_ReplayEvent_CrashParticles(GI_Replay_EventType.CrashParticles, MyCar.GetReplayStream(), collInfo.contacts[0].point, 130.0f));
 									}
 								}
 							}

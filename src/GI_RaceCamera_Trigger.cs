@@ -25,7 +25,7 @@ public class GI_RaceCamera_Trigger : MonoBehaviour {
 	/// <summary>
 	/// True whenever no car is inside, including before the first entry and after Expire.
 	/// </summary>
-	public bool HasExpired(){ return Triggerer == null ? true : false; } // used to determine active status
+	public bool HasExpired(){ return Triggerer == null; } // used to determine active status
 	public void Expire(){ Triggerer = null; } // forces this camera trigger to expire, for making sure our camera gets reset manually if the trigger was not naturally broken
 	
 	// auto-enqueue this camera is we trigger it

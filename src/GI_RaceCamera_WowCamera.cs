@@ -69,10 +69,8 @@ public class GI_RaceCamera_WowCamera : GI_RaceCamera_Base
         float actualTargetAngle = Target.eulerAngles.y;
         // Yaw eases from the camera's heading, turned by any drag, toward the target's: at
         // rotationDampening 1 and 0.02 s, 2% of the gap per frame.
-        float currentAngle = x;
-
         // lerp towards desired target points
-        x = Mathf.LerpAngle(currentAngle, actualTargetAngle, rotationDampening * Time.deltaTime);
+        x = Mathf.LerpAngle(x, actualTargetAngle, rotationDampening * Time.deltaTime);
 
         // clamp values in order to respect min and max angles
         y = ClampAngle(y, yMinLimit, yMaxLimit);
