@@ -1441,9 +1441,9 @@ public class Car : MonoBehaviour {
     #region VEHICLE SETUP; UTILITIES FUNCTIONS
 
 	public float GetCurrentMPH(){
-		// 2.236936 converts m/s to mph, so 10 m/s is 22.4 mph. The speed is signed and negative
-		// when reversing.
-		return Vector3.Dot(MyRigidBody.velocity, MyTransform.forward) * 2.236936f; // Detect MPH without extra overhead of an object
+		// GI_Math.MPSTOMPH (2.236936) converts m/s to mph, so 10 m/s is 22.4 mph. The speed is
+		// signed and negative when reversing.
+		return Vector3.Dot(MyRigidBody.velocity, MyTransform.forward) * GI_Math.MPSTOMPH; // Detect MPH without extra overhead of an object
 	}
 	
 	public float GetCurrentMPS(){

@@ -4,7 +4,7 @@ using Xunit;
 
 public class CrashTests
 {
-    const float K = 2.236936f, D = Mathf.Deg2Rad;
+    const float K = GI_Math.MPSTOMPH, D = Mathf.Deg2Rad;
     const string Warn = " has sustained some serious damage!";
 
     static Car Go() { Game.StartRace(GI_GameManager_RaceType.QuickRace); Game.ToGo(); return Game.Player; }
