@@ -881,14 +881,14 @@ public class Car : MonoBehaviour {
 
 	// Apply brake torque to each wheel when the throttle works against the direction of travel
 	private void ApplyBrakeTorque( Vector3 relVel ){
-		// low velocity, don't calculate
-		if(Mathf.Abs(relVel.z) < 0.01) return;
+		// low velocity: no brake holds the car, so it can pull away either way
+		bool stopped = Mathf.Abs(relVel.z) < 0.01;
 
 		foreach (Wheel wheel in this.wheels){
 			// The handbrake holds the rear wheels.
 			if(handbrake && wheel.rearWheel) continue;
 			// Stop the brake if need be. 
-			if(Mathf.Sign(this.throttle) == Mathf.Sign(relVel.z)){
+			if(stopped || Mathf.Sign(this.throttle) == Mathf.Sign(relVel.z)){
 				wheel.collider.brakeTorque = 0;
 			} else {
 				// Example: throttle -0.5 at 3000 rpm gives 1000 * 0.5 + 0.54 * 50 = 527 Nm.

@@ -95,6 +95,14 @@ public class RaceTests
         Host.RunSeconds(1);
         Assert.InRange(car.rigidbody.velocity.magnitude, 28, 29.5f);
 
+        // Braked to a stop, full throttle moves the car off again, back and then forward.
+        Host.SetAxis("Vertical", -1);
+        Host.RunSeconds(5);
+        Assert.True(car.GetCurrentMPH() < -1);
+        Host.SetAxis("Vertical", 1);
+        Host.RunSeconds(3);
+        Assert.True(car.GetCurrentMPH() > 1);
+
         Game.Reset();
         Host.SetJoystickNames("Pad", "Racing Wheel");
         GI_GameManager.Instance.StartRace(RT.QuickRace);
